@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace PrivaRo.CustomControls
+{
+    /// <summary>
+    /// Entry subclass with no behaviour of its own.
+    /// </summary>
+    public class CustomEntryReadOnly : Entry
+    {
+        public CustomEntryReadOnly ()
+        {
+        }
+    }
+}
