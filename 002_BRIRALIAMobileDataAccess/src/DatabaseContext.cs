@@ -56,6 +56,11 @@ namespace BRIRALIAMobileDataAccess
             // after a load.
             modelBuilder.Entity<BabyProfile>().Ignore(b => b.ImageStream);
             modelBuilder.Entity<RelationshipType>().Ignore(f => f.Functionalities);
+            // Rows are created with a null id; EF makes one (a Guid string) when they are added.
+            modelBuilder.Entity<Event>().Property(e => e.Id).ValueGeneratedOnAdd();
+            // A relationship keeps only the ids of its user and type, so storing one that came
+            // with those objects attached does not insert them a second time.
+            modelBuilder.Entity<Relationship>().Ignore(r => r.User).Ignore(r => r.RelationshipType);
             // Deleting a baby profile also deletes its relationships.
             modelBuilder.Entity<BabyProfile>()
                 .HasMany(g => g.Relationships)

@@ -1,0 +1,9 @@
+namespace PrivaRo.Abstractions
+{
+    /// <summary>
+    /// Platform services a page may look up through DependencyService.
+    /// </summary>
+    public interface IPlatform
+    {
+    }
+}

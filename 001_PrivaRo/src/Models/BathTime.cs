@@ -1,0 +1,6 @@
+namespace PrivaRo.Models
+{
+    public class BathTime : Event
+    {
+    }
+}
