@@ -197,7 +197,8 @@ namespace PrivaRo.Infrastructure
         
         /// <summary>
         /// Skips assignment, callback and notification when the value is unchanged; onChanged runs
-        /// before PropertyChanged is raised.
+        /// before PropertyChanged is raised. It raises the PropertyChanged inherited from
+        /// BindableBase, the one bindings listen to, as the two-argument SetProperty does.
         /// </summary>
         protected void SetProperty<T>(ref T store, T value, string propName, Action onChanged = null)
         {
@@ -208,18 +209,6 @@ namespace PrivaRo.Infrastructure
             onChanged?.Invoke();
             OnPropertyChanged(propName);
         }
-        public void OnPropertyChanged(string propName)
-        {
-            if (PropertyChanged == null)
-                return;
-            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propName));
-        }
-
-        /// <summary>
-        /// This event is declared here, so OnPropertyChanged raises this one rather than the one
-        /// inherited from BindableBase.
-        /// </summary>
-        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// async void: callers cannot await it, and failures in the popup pop are not seen by the

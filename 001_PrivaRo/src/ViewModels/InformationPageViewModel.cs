@@ -9,7 +9,6 @@ using Xamarin.Forms;
 using System.IO;
 using PrivaRo.Infrastructure;
 
-using Syncfusion.Pdf.Parsing;
 using Syncfusion.Pdf;
 
 namespace PrivaRo.ViewModels

@@ -10,13 +10,10 @@ using System.Windows.Input;
 using Prism.Services;
 using PrivaRo.Infrastructure;
 using PrivaRo.Models;
-using PrivaRo.Models.ApiModels;
 using System.Net.Http;
 using PrivaRo.Models.GraphsModels;
-using PrivaRo.Core;
 using Rg.Plugins.Popup.Services;
 using System.Text.RegularExpressions;
-using Microsoft.Practices.Unity;
 using PrivaRo.Views;
 
 namespace PrivaRo.ViewModels

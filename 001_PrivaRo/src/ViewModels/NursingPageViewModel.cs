@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Prism.Navigation;
 using Prism.Services;
 using PrivaRo.Infrastructure;
-using PrivaRo.Infrastructure.DTOs;
 using PrivaRo.Models;
 using PrivaRo.Services;
 using PrivaRo.Views;

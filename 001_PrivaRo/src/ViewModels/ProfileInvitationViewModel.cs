@@ -9,7 +9,6 @@ using Newtonsoft.Json.Linq;
 using Prism.Navigation;
 using Prism.Services;
 using PrivaRo.Infrastructure;
-using PrivaRo.Infrastructure.DTOs;
 using PrivaRo.Models;
 using PrivaRo.Services;
 using PrivaRo.Views;

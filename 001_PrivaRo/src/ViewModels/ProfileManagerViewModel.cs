@@ -9,7 +9,6 @@ using Newtonsoft.Json.Linq;
 using Prism.Navigation;
 
 using PrivaRo.Infrastructure;
-using PrivaRo.Infrastructure.DTOs;
 using PrivaRo.Models;
 using Xamarin.Forms;
 using ExceptionHandling = PrivaRo.Infrastructure.ExceptionHandling;

@@ -4,7 +4,6 @@ using Prism.Services;
 using Rg.Plugins.Popup.Services;
 using PrivaRo.Abstractions;
 using PrivaRo.Infrastructure;
-using PrivaRo.Infrastructure.Data;
 using PrivaRo.Models;
 using PrivaRo.Views;
 using System;

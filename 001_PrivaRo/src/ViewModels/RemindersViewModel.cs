@@ -1,5 +1,3 @@
-using Microsoft.Practices.ObjectBuilder2;
-using Microsoft.Practices.Unity;
 using Newtonsoft.Json;
 using Prism.Commands;
 using Prism.Navigation;

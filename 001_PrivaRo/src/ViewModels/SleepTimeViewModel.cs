@@ -10,7 +10,6 @@ using Prism.Services;
 using PrivaRo.Models;
 using PrivaRo.Infrastructure;
 using Rg.Plugins.Popup.Pages;
-using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using PrivaRo.Views;
 using PrivaRo.Abstractions;

@@ -1,13 +1,10 @@
 using System;
-using Prism.Events;
 using Prism.Services;
-using Prism.Modularity;
 using Prism.Navigation;
 using Prism.Mvvm;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Prism.Unity;
-using Microsoft.Practices.Unity;
 using Plugin.Connectivity;
 using Syncfusion.Licensing;
 using PrivaRo.ViewModels;

@@ -6,18 +6,13 @@ using Prism.Mvvm;
 using Prism.Navigation;
 using PrivaRo.CustomToolbar;
 using PrivaRo.ViewModels;
-using PrivaRo.Logic;
-using PrivaRo.Popups;
-using PrivaRo.Resources;
 using PrivaRo.Services;
 using System;
 using Xamarin.Forms;
-using PrivaRo.ViewModels.AlertViewModel;
 using Xamarin.Forms.Xaml;
 
 namespace PrivaRo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomePage : ContentPage
     {
         #region Fields
@@ -54,15 +49,6 @@ namespace PrivaRo.Views
         private Grid FramePopupShare;
         private Frame FramePopup2;
         private Label LabelBig;
-
-        #endregion
-        #region Constructor
-
-        public HomePage()
-        {
-            InitializeComponent();
-            
-        }
 
         #endregion
         #region Layout

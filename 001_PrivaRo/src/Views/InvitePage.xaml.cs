@@ -3,10 +3,6 @@ using Plugin.Media;
 using Plugin.Media.Abstractions;
 using PrivaRo.Config;
 using PrivaRo.Helpers;
-using PrivaRo.Model;
-using PrivaRo.Style;
-using PrivaRo.ViewModels.Forms;
-using PrivaRo.ViewModels.Parent;
 using Syncfusion.ListView.XForms;
 
 using Xamarin.Forms;

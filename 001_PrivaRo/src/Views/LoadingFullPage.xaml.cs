@@ -2,7 +2,6 @@ using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FFImageLoading.Forms;
-using FFImageLoading.Transformations;
 
 namespace PrivaRo.Views
 {

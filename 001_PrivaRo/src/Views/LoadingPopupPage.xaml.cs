@@ -4,7 +4,6 @@ using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FFImageLoading.Forms;
-using FFImageLoading.Transformations;
 using Rg.Plugins.Popup.Services;
 
 namespace PrivaRo.Views

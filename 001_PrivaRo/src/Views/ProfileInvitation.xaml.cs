@@ -1,7 +1,6 @@
 namespace PrivaRo.Views
 {
     using Prism.Services;
-    using PrivaRo.Base.Abstractions;
     using PrivaRo.CustomToolbar;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;

@@ -5,7 +5,6 @@ using Prism.Navigation;
 
 using Xamarin.Forms;
 using Rg.Plugins.Popup.Services;
-using PrivaRo.CrossCuttingConcern;
 using PrivaRo.ViewModels;
 using PrivaRo.Infrastructure;
 using PrivaRo.Abstractions;
