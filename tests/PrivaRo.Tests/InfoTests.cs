@@ -53,6 +53,93 @@ namespace PrivaRo.Tests
             Assert.Empty(PhonePlatform.Errors);
         }
 
+        [Fact]
+        public async Task GameTellsRightOrWrongPostsEachAnswerAndOpensItsLink()
+        {
+            await using var session = await AppSession.StartAsync();
+            HomePage home = OpenHome(session);
+
+            session.Tap(Image(session, home, "Button_Game.png"));
+            var game = (GameViewPopUp)WaitForPopup(session);
+            var question = session.Server.Store.Reference.Games.Single(g => g.Question == session.Read(() => game.FindByName<Label>("gameQuestion").Text));
+            Assert.True(Shown(session, game.FindByName<Label>("gameQuestion")));
+
+            session.Click(game, question.IsCorrect ? "No" : "Yes");
+            Assert.Equal("❌Your answer was incorrect. Try again.", session.Read(() => game.FindByName<Label>("lblResult").Text));
+            session.Click(game, question.IsCorrect ? "Yes" : "No");
+            Assert.Equal("✅Your answer was correct", session.Read(() => game.FindByName<Label>("lblResult").Text));
+            Assert.True(Shown(session, game.FindByName<Label>("gameExplanation")));
+
+            session.Click(game, "Tell me more->");
+            Assert.Equal(question.TellMeMore, PhonePlatform.OpenedUris.Last().ToString());
+            Assert.Empty(session.Read(() => PopupNavigation.PopupStack));
+            Assert.True(PhonePlatform.WaitUntil(() => session.Server.Store.PlayedGames.Count == 3));
+            Assert.Equal(new[] { (false, false), (true, false), (true, true) },
+                session.Server.Store.PlayedGames.Select(p => (p.IsAnswerCorrect, p.ClickedOnTellMeMore)));
+            Assert.All(session.Server.Store.PlayedGames, p => Assert.Equal(question.Id, p.GameId));
+            Assert.Empty(PhonePlatform.Errors);
+        }
+
+        [Fact]
+        public async Task PdfPagesShowTheServersDocuments()
+        {
+            await using var session = await AppSession.StartAsync();
+            var agreement = session.ViewModel<AgreementViewModel>();
+            session.Do(() => agreement.TermsConditionsCommand.Execute(null));
+            Assert.Equal(Document(session, "TermsConditions"), ShownPdf(session, session.WaitFor<TermsConditionsPage>()));
+            session.Do(() => session.ViewModel<TermsConditionsViewModel>().ButtonLeftCommand.Execute(null));
+            session.Do(() => agreement.PrivacyStatementCommand.Execute(null));
+            Assert.Equal(Document(session, "PrivacyStatement"), ShownPdf(session, session.WaitFor<PrivacyStatementPage>()));
+            session.Do(() => session.ViewModel<PrivacyStatementViewModel>().ButtonLeftCommand.Execute(null));
+
+            // A new profile leads to the information page.
+            ProfileOptions options = session.SignIn();
+            session.Do(() => options.OnLoadBabyProfile(Image(session, options, "Button_Add.png"), EventArgs.Empty));
+            session.WaitFor<Profile>();
+            var profile = session.ViewModel<ProfileViewModel>();
+            session.Do(() => { profile.BabyName = "Mia"; profile.Length = "20"; profile.Weight = "8"; });
+            session.Do(() => profile.SaveCommand.Execute(null));
+            InformationPage information = session.WaitFor<InformationPage>();
+            Assert.Equal(Document(session, "Information"), ShownPdf(session, information));
+            session.Click(information, " Get Started ");
+            session.WaitFor<HomePage>();
+            Assert.True(PhonePlatform.WaitUntil(() => PopupNavigation.PopupStack.Count == 0, TimeSpan.FromSeconds(20)));
+
+            // The slide menu's Safe Sleep Tips and privacy statement.
+            TapMenu(session, "Safe Sleep Tips");
+            Assert.Equal(Document(session, "Information"), ShownPdf(session, session.WaitFor<InformationPage>()));
+            session.Do(() => session.ViewModel<InformationPageViewModel>().ButtonLeftCommand.Execute(null));
+            session.Do(() => SlideMenu._instance.IsPresented = true);
+            TapMenu(session, "Read More");
+            Assert.Equal(Document(session, "PrivacyStatement"), ShownPdf(session, session.WaitFor<PrivacyStatementPage>()));
+            Assert.Empty(PhonePlatform.Errors);
+        }
+
+        private static byte[] Document(AppSession session, string name)
+        {
+            return session.Server.Store.Reference.Documents.Single(d => d.Name == name).Pdf;
+        }
+
+        private static byte[] ShownPdf(AppSession session, Page page)
+        {
+            Stream stream = session.Read(() => session.Find<SfPdfViewer>(page).InputFileStream);
+            Assert.NotNull(stream);
+            var copy = new MemoryStream();
+            stream.CopyTo(copy);
+            return copy.ToArray();
+        }
+
+        /// <summary>
+        /// Taps the slide menu's label with that text (or holding a span starting with it).
+        /// </summary>
+        private static void TapMenu(AppSession session, string text)
+        {
+            Label label = session.Find<Label>(session.Read(() => SlideMenu._instance),
+                l => l.Text == text || (l.FormattedText?.Spans.Any(s => s.Text.StartsWith(text)) ?? false));
+            Assert.True(session.Read(() => label.IsEnabled), text + " is disabled");
+            session.Tap(label);
+        }
+
         /// <summary>
         /// Home of a new baby of the signed-in user, once the loading popup has closed.
         /// </summary>
