@@ -115,6 +115,42 @@ namespace PrivaRo.Tests
             Assert.Empty(PhonePlatform.Errors);
         }
 
+        [Fact]
+        public async Task ContactUsChecksTheFormAndSendsTheMessage()
+        {
+            await using var session = await AppSession.StartAsync();
+            OpenHome(session);
+            TapMenu(session, "Contact us");
+            ContactPage page = session.WaitFor<ContactPage>();
+            var contact = session.ViewModel<ContactPageViewModel>();
+            Assert.Equal(("Ana Diaz", "ana@example.com"), session.Read(() => (contact.Name, contact.Email)));
+
+            session.Do(() => contact.Email = "ana@example");
+            session.Do(() => contact.SendCommand.Execute(null));
+            Assert.Equal("Information:", session.Alerts.Last().Title);
+            Assert.Equal(new[] { "• That email doesn't look right. Please try again.", "• Please write a message.", "• Please select a subject." },
+                session.Alerts.Last().Message.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
+
+            // The subject field opens the subjects popup; the user picks one.
+            Entry subject = session.Find<Entry>(page, e => e.StyleId == "subjectPicker");
+            session.Do(() => ((IElementController)subject).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true));
+            var subjects = (ContactUsSubjectsPopUp)WaitForPopup(session);
+            ListView list = session.Find<ListView>(subjects);
+            Assert.Equal(new[] { "Technical issues with app", "Feedback or suggestions regarding app", "Other" }, session.Read(() => list.ItemsSource.Cast<string>().ToArray()));
+            session.Do(() => list.SelectedItem = "Other");
+            Assert.Equal("Other", session.Read(() => subject.Text));
+            Assert.True(PhonePlatform.WaitUntil(() => PopupNavigation.PopupStack.Count == 0));
+
+            session.Do(() => { contact.Email = "ana@example.com"; contact.Message = "Could the app remind me of naps?"; });
+            session.Do(() => contact.SendCommand.Execute(null));
+            session.WaitFor<HomePage>();
+            var sent = session.Server.Store.ContactMessages.Single();
+            Assert.Equal(("3", "Could the app remind me of naps?", "Ana Diaz"), (sent.ContactUsSubjectId, sent.Message, sent.Name));
+            var mail = session.Server.Store.Mails.Single(m => m.To == "support@privaro.example");
+            Assert.Equal("Contact: Other", mail.Subject);
+            Assert.Empty(PhonePlatform.Errors);
+        }
+
         private static byte[] Document(AppSession session, string name)
         {
             return session.Server.Store.Reference.Documents.Single(d => d.Name == name).Pdf;
