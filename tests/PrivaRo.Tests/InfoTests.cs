@@ -151,6 +151,37 @@ namespace PrivaRo.Tests
             Assert.Empty(PhonePlatform.Errors);
         }
 
+        [Fact]
+        public async Task SlideMenuOpensItsPagesAndTheAboutLink()
+        {
+            await using var session = await AppSession.StartAsync();
+            OpenHome(session);
+            string nannyOf = session.AddBaby("Noa", "Nanny");
+            session.ChooseBaby(session.Server.Store.BabyProfiles.Single(b => b.BabyName == "Leo").Id);
+            Assert.True(PhonePlatform.WaitUntil(() => PopupNavigation.PopupStack.Count == 0, TimeSpan.FromSeconds(20)));
+
+            TapMenu(session, "Profile Manager");
+            session.WaitFor<ProfileManager>();
+            session.Do(() => session.ViewModel<ProfileManagerViewModel>().ButtonLeftCommand.Execute(null));
+            session.Do(() => SlideMenu._instance.IsPresented = true);
+            TapMenu(session, "Images are courtesy");
+            Assert.Equal("https://safetosleep.nichd.nih.gov/safesleepbasics/risk/reduce", PhonePlatform.OpenedUris.Last().ToString());
+
+            // Choose a baby: the nanny's baby, whose Profile Manager item is disabled.
+            TapMenu(session, "Choose a baby");
+            session.WaitFor<ProfileOptions>();
+            Assert.True(session.ViewModel<ProfileOptionsViewModel>().FromHome);
+            session.ChooseBaby(nannyOf);
+            Label manager = session.Find<Label>(session.Read(() => SlideMenu._instance), l => l.Text == "Profile Manager");
+            Assert.False(session.Read(() => manager.IsEnabled));
+
+            // Milestones: the list, which opens the add page while the baby has none.
+            TapMenu(session, "Milestones");
+            session.WaitFor<AddMilestonePage>();
+            Assert.IsType<MilestonesListPage>(PhonePlatform.ShownPages[PhonePlatform.ShownPages.Count - 2]);
+            Assert.Empty(PhonePlatform.Errors);
+        }
+
         private static byte[] Document(AppSession session, string name)
         {
             return session.Server.Store.Reference.Documents.Single(d => d.Name == name).Pdf;
