@@ -44,6 +44,7 @@ namespace PrivaRo.Tests
             }
 
             session.Do(() => session.Find<CheckBox>(agreement).IsChecked = true);
+            Assert.True(session.Read(() => next.IsEnabled));
             session.Click(next);
             session.WaitFor<LoginPage>();
             Assert.False(session.Read(() => (bool)session.App.Properties["isFirstTime"]));
@@ -99,6 +100,7 @@ namespace PrivaRo.Tests
             string miaId = session.AddBaby("Mia", "Nanny");
 
             HomePage home = session.ChooseBaby(leoId);
+            Assert.True(PhonePlatform.WaitUntil(() => PopupNavigation.PopupStack.Count == 0), "the loading page stayed");
 
             Assert.NotNull(session.Find<Label>(home, l => l.Text == "Leo"));
             Assert.NotNull(session.Find<Label>(home, l => l.Text == "10"));
@@ -107,6 +109,8 @@ namespace PrivaRo.Tests
             Assert.EndsWith(leoId + ".jpg", photo);
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(photo));
             SlideMenu menu = session.Read(() => (SlideMenu)session.App.MainPage);
+            session.Do(() => session.ViewModel<HomePageViewModel>().ButtonLeftCommand.Execute(null));
+            Assert.True(session.Read(() => menu.IsPresented));
             Assert.NotNull(session.Find<Label>(menu, l => l.Text == "Ana Diaz"));
             Assert.NotNull(session.Find<Label>(menu, l => l.Text == DateTime.Now.ToString("MMMM dd, yyyy")));
             Label manager = session.Find<Label>(menu, l => l.Text == "Profile Manager");
@@ -129,6 +133,8 @@ namespace PrivaRo.Tests
             session.SignIn();
             session.ChooseBaby(session.AddBaby("Leo"));
             Label signOut = session.Find<Label>(session.Read(() => session.App.MainPage), l => l.Text == "Sign out");
+            Assert.NotEmpty(App.PCA.Users);
+            Assert.NotEmpty(await App.unitOfWork.UserRepository.GetAllAsync());
 
             PhonePlatform.User.Answer("No");
             session.Tap(signOut);
@@ -144,6 +150,8 @@ namespace PrivaRo.Tests
             Assert.Empty(await App.unitOfWork.UserRepository.GetAllAsync());
             Assert.Empty(await App.unitOfWork.BabyProfileRepository.GetAllAsync());
             await Assert.ThrowsAsync<UnauthorizedAccessException>(() => session.Cloud.InvokeApiAsync("/tables/user", HttpMethod.Get));
+            session.SignIn();
+            Assert.Single(session.Server.Store.Users);
             Assert.Empty(PhonePlatform.Errors);
             Assert.Empty(session.Server.Store.Errors.Select(e => e.Message + e.StackTrace));
         }
