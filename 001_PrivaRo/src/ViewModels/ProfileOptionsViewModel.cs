@@ -99,6 +99,7 @@ namespace PrivaRo.ViewModels
                 BabyProfiles = Utils.BabyProfiles;
                 ContactMeColor = "White";
                 ContactMeTextColor = "White";
+                OfflineModeButtons = !App.OfflineMode;
                 // Online-only fetches are started without awaiting, so the constructor returns
                 // before they finish and their results land in Utils later.
                 if (!App.OfflineMode)
