@@ -136,8 +136,8 @@ namespace PrivaRo.ViewModels
                 }
 
                 // When the server returns nothing, RelationshipActiveUsers stays as it was and may
-                // still be null, so this Count check can throw.
-                if (RelationshipActiveUsers.Count == 0)
+                // still be null.
+                if (RelationshipActiveUsers == null || RelationshipActiveUsers.Count == 0)
                 {
                     List<RelationshipsUsers> auxk = new List<RelationshipsUsers>();
                     RelationshipActiveUsers = auxk;
