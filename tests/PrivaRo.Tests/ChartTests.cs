@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using PrivaRo.Infrastructure;
+using PrivaRo.Models;
+using PrivaRo.Models.DTORanges;
+using PrivaRo.Models.GraphsModels;
+using PrivaRo.ViewModels;
+using PrivaRo.Views;
+using Syncfusion.SfChart.XForms;
+using Xamarin.Forms;
+using Xunit;
+
+namespace PrivaRo.Tests
+{
+    public class ChartTests
+    {
+        [Fact]
+        public async Task SleepAndTummyChartsShowTheStoredMinutesByDayWeekAndMonth()
+        {
+            await using var session = await AppSession.StartAsync();
+            HomePage home = Home(session, out string baby);
+            DateTime today = DateTime.Today;
+            var sleeps = new[] { (0, 45), (0, 30), (1, 90), (3, 60), (9, 120), (16, 75), (40, 50) }
+                .Select(r => (At: today.AddDays(-r.Item1).AddHours(1).AddMinutes(r.Item2 % 7), Minutes: (double)r.Item2)).ToList();
+            Upload(session, "SleepTimeRange", new SleepDTO { Sleeps = sleeps.Select(r => Event<SleepTime>(baby, r.At, r.At.AddMinutes(r.Minutes))).ToList() });
+            var tummies = new[] { (0, 10), (2, 15) }.Select(r => (At: today.AddDays(-r.Item1).AddHours(2), Minutes: (double)r.Item2)).ToList();
+            Upload(session, "tummytimerange", new TummyDTO { Tummies = tummies.Select(r => Event<TummyTime>(baby, r.At, r.At.AddMinutes(r.Minutes))).ToList() });
+
+            LineChart page = OpenChart<LineChart>(session, home, "b_sleep.png");
+            SfChart chart = page.FindByName<SfChart>("LineGraph1");
+            Assert.Equal("Sleep time", chart.Title.Text);
+            AssertShows(session, chart, 0, sleeps, Day);
+            Assert.Equal(Day(Saturday(today).AddDays(-6)), Points(session, chart, 0).First().Key);
+            Assert.True(Enabled(session, page, "ButtonPrevious"));
+            Assert.False(Enabled(session, page, "ButtonNext"));
+
+            // Previous pages back week by week to the week of the oldest record, then stops.
+            int pages = 0;
+            while (Enabled(session, page, "ButtonPrevious"))
+            {
+                session.Click(page.FindByName<Button>("ButtonPrevious"));
+                pages++;
+                AssertShows(session, chart, 0, sleeps, Day);
+            }
+            Assert.Equal((Saturday(today) - Saturday(today.AddDays(-40))).Days / 7, pages);
+            Assert.Equal(50, Points(session, chart, 0)[Day(today.AddDays(-40))]);
+            Assert.True(Enabled(session, page, "ButtonNext"));
+            session.Click(page.FindByName<Button>("ButtonNext"));
+            AssertShows(session, chart, 0, sleeps, Day);
+
+            session.Click(page, "Daily");
+            Assert.Equal("Weekly", session.Read(() => page.FindByName<Button>("ButtonViews").Text));
+            Assert.Equal(sleeps.Sum(r => r.Minutes), AssertShows(session, chart, 0, sleeps, Week).Values.Sum());
+            Assert.False(Enabled(session, page, "ButtonPrevious") || Enabled(session, page, "ButtonNext"));
+            session.Click(page, "Weekly");
+            Assert.Equal(sleeps.Sum(r => r.Minutes), AssertShows(session, chart, 0, sleeps, Month).Values.Sum());
+            session.Click(page, "Monthly");
+            AssertShows(session, chart, 0, sleeps, Day);
+
+            session.Tap(session.Find<Image>(page, i => Source(i) == "icon_cross1.png"));
+            home = session.WaitFor<HomePage>();
+            LineChart tummyPage = OpenChart<LineChart>(session, home, "b_tummy.png");
+            Assert.Equal("Tummy time graph", session.ViewModel<LineChartViewModel>().TitleBar);
+            AssertShows(session, tummyPage.FindByName<SfChart>("LineGraph1"), 0, tummies, Day);
+            Assert.Empty(Phone.PhonePlatform.Errors);
+        }
+
+        [Fact]
+        public void WeekKeysEndSaturdaysAndTheFirstWeekWithRecords()
+        {
+            var vm = new LineChartViewModel(new Prism.Navigation.PageNavigationService(null), null);
+
+            Assert.Equal("3/8 - 3/14", vm.GenerateWeeksKey(new DateTime(2026, 3, 14)));
+            Assert.Equal("12/27 - 1/2", vm.GenerateWeeksKey(new DateTime(2027, 1, 2)));
+
+            Assert.Equal(new DateTime(2026, 3, 14, 9, 30, 0), vm.CalculateEndSaturday(new DateTime(2026, 3, 11, 9, 30, 0)));
+            Assert.Equal(new DateTime(2026, 3, 14), vm.CalculateEndSaturday(new DateTime(2026, 3, 8)));
+            Assert.Equal(new DateTime(2026, 3, 14), vm.CalculateEndSaturday(new DateTime(2026, 3, 14)));
+
+            // The earliest record's Saturday, and it only ever moves earlier.
+            vm.FirstSaturdayWithValue = DateTime.Now.Date;
+            vm.GetFirstDateFromList(new List<GraphDTO> { Item(DateTime.Now.AddDays(-3)), Item(new DateTime(2026, 3, 10, 22, 0, 0)) });
+            Assert.Equal(new DateTime(2026, 3, 14), vm.FirstSaturdayWithValue.Date);
+            vm.GetFirstDateFromList(new List<GraphDTO> { Item(DateTime.Now) });
+            Assert.Equal(new DateTime(2026, 3, 14), vm.FirstSaturdayWithValue.Date);
+            // With no records it is the current week's Saturday.
+            vm.FirstSaturdayWithValue = DateTime.Now.Date;
+            vm.GetFirstDateFromList(new List<GraphDTO>());
+            Assert.Equal(vm.CalculateEndSaturday(DateTime.Now.Date), vm.FirstSaturdayWithValue.Date);
+
+            // The typed form takes only records of those kinds.
+            vm.GetFirstDateFromList(new List<GraphDTO> { Item(new DateTime(2026, 3, 2), TypeOfDTO.Poop), Item(new DateTime(2026, 3, 10), TypeOfDTO.Pee) }, TypeOfDTO.Pee);
+            Assert.Equal(new DateTime(2026, 3, 14), vm.FirstSaturdayWithValue.Date);
+        }
+
+        private static GraphDTO Item(DateTime date, params TypeOfDTO[] types) =>
+            new GraphDTO { Date = date, End = date, TypeofDTO = types.ToList() };
+
+        /// <summary>
+        /// Signs in, adds a baby and opens Home for it.
+        /// </summary>
+        private static HomePage Home(AppSession session, out string baby)
+        {
+            session.SignIn();
+            baby = session.AddBaby("Leo");
+            return session.ChooseBaby(baby);
+        }
+
+        private static T Event<T>(string baby, DateTime start, DateTime end) where T : Event, new() =>
+            new T { Start = start.ToUniversalTime(), End = end.ToUniversalTime(), UserId = UserManager.UserObject.Id, BabyProfileId = baby };
+
+        /// <summary>
+        /// Posts records through a range upload path, as SyncManager does.
+        /// </summary>
+        private static void Upload(AppSession session, string table, object range) =>
+            Assert.NotNull(session.Cloud.InvokeApiAsync("/tables/" + table, range, HttpMethod.Post).Result);
+
+        /// <summary>
+        /// The activity's button on Home, then its submenu's "Graph".
+        /// </summary>
+        private static T OpenChart<T>(AppSession session, HomePage home, string activity) where T : Page
+        {
+            session.Tap(session.Find<Image>(home, i => Source(i) == activity));
+            session.Tap(session.Find<Image>(home, i => Source(i) == "A_button_graph.png"));
+            return session.WaitFor<T>();
+        }
+
+        private static string Source(Image image) => (image.Source as FileImageSource)?.File;
+
+        private static bool Enabled(AppSession session, Page page, string name) => session.Read(() => page.FindByName<Button>(name).IsEnabled);
+
+        private static Dictionary<string, double> Points(AppSession session, SfChart chart, int series) =>
+            session.Read(() => ((IEnumerable<ChartDataModel>)chart.Series[series].ItemsSource).ToDictionary(p => p.Name, p => p.Value));
+
+        /// <summary>
+        /// Each shown point is the sum of the records whose key is its name; returns the points.
+        /// </summary>
+        private static Dictionary<string, double> AssertShows(AppSession session, SfChart chart, int series, IEnumerable<(DateTime At, double Amount)> records, Func<DateTime, string> key)
+        {
+            Dictionary<string, double> shown = Points(session, chart, series);
+            Assert.NotEmpty(shown);
+            foreach (var point in shown)
+            {
+                Assert.Equal(records.Where(r => key(r.At) == point.Key).Sum(r => r.Amount), point.Value);
+            }
+            return shown;
+        }
+
+        private static DateTime Saturday(DateTime d) => d.Date.AddDays(6 - (int)d.DayOfWeek);
+
+        private static string Day(DateTime d) => $"{d.Month}/{d.Day}";
+
+        private static string Week(DateTime d) => Day(Saturday(d).AddDays(-6)) + " - " + Day(Saturday(d));
+
+        private static string Month(DateTime d) => $"{d.Month}/{d.Year}";
+    }
+}
