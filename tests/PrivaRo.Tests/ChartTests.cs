@@ -69,6 +69,75 @@ namespace PrivaRo.Tests
         }
 
         [Fact]
+        public async Task MilkAndSolidChartsShowTheStoredFeedings()
+        {
+            await using var session = await AppSession.StartAsync();
+            HomePage home = Home(session, out string baby);
+            DateTime today = DateTime.Today;
+            var bottles = Records(today, 3, (0, 4), (1, 5), (8, 6), (30, 3));
+            Upload(session, "bottlerange", new BottleDTO { Bottles = bottles.Select(r => Event<Bottle>(baby, r.At, r.At, b => { b.BottleAmount = r.Amount; b.Formula = true; })).ToList() });
+            var solids = new[] { ("Veggie", 0, 2), ("Fruit", 0, 3), ("Meat", 1, 1), ("Other", 3, 2), ("Veggie", 10, 4) }
+                .Select(r => (Kind: r.Item1, At: today.AddDays(-r.Item2).AddHours(4), Amount: (double)r.Item3)).ToList();
+            Upload(session, "solidrange", new SolidDTO
+            {
+                Solids = solids.Select(r => Event<Solid>(baby, r.At, r.At, f =>
+                {
+                    f.SolidAmount = r.Amount;
+                    f.Veggie = r.Kind == "Veggie";
+                    f.Meat = r.Kind == "Meat";
+                    f.Fruit = r.Kind == "Fruit";
+                    f.Other = r.Kind == "Other";
+                })).ToList()
+            });
+
+            OpenChart<FeedingGraphsPage>(session, home, "b_feeding.png");
+            var graphs = session.ViewModel<FeedingGraphsPageViewModel>();
+
+            // Only bottle records: the bottle series shows them and the view and paging buttons work.
+            session.Do(() => graphs.OnTapMilkGraphCommand.Execute(null));
+            FeedingMilkGraph milk = session.WaitFor<FeedingMilkGraph>();
+            SfChart milkChart = milk.FindByName<SfChart>("FeedingMilkGraph1");
+            AssertShows(session, milkChart, 1, bottles, Day);
+            Assert.Equal(new double[7], Points(session, milkChart, 0).Values);
+            Assert.True(Enabled(session, milk, "ButtonViews") && Enabled(session, milk, "ButtonPrevious"));
+            session.Click(milk.FindByName<Button>("ButtonPrevious"));
+            AssertShows(session, milkChart, 1, bottles, Day);
+            session.Tap(session.Find<Image>(milk, i => Source(i) == "icon_cross1.png"));
+            session.WaitFor<FeedingGraphsPage>();
+
+            var nursings = Records(today, 2, (0, 20), (2, 15), (8, 25));
+            Upload(session, "nursingrange", new NursingDTO { Nursings = nursings.Select(r => Event<Nursing>(baby, r.At, r.At.AddMinutes(r.Amount), n => n.Left = true)).ToList() });
+            session.Do(() => graphs.OnTapMilkGraphCommand.Execute(null));
+            milk = session.WaitFor<FeedingMilkGraph>();
+            milkChart = milk.FindByName<SfChart>("FeedingMilkGraph1");
+            AssertShows(session, milkChart, 0, nursings, Day);
+            AssertShows(session, milkChart, 1, bottles, Day);
+            session.Click(milk, "Daily");
+            Assert.Equal(nursings.Sum(r => r.Amount), AssertShows(session, milkChart, 0, nursings, Week).Values.Sum());
+            Assert.Equal(bottles.Sum(r => r.Amount), AssertShows(session, milkChart, 1, bottles, Week).Values.Sum());
+            session.Tap(session.Find<Image>(milk, i => Source(i) == "icon_cross1.png"));
+            session.WaitFor<FeedingGraphsPage>();
+
+            session.Do(() => graphs.OnTapSolidGraphCommand.Execute(null));
+            StackedColumnChart solid = session.WaitFor<StackedColumnChart>();
+            SfChart solidChart = solid.FindByName<SfChart>("StackedGraph1");
+            string[] kinds = { "Veggie", "Meat", "Fruit", "Other" };
+            for (int i = 0; i < 4; i++)
+            {
+                Assert.Equal(kinds[i], session.Read(() => solidChart.Series[i].Label));
+                AssertShows(session, solidChart, i, solids.Where(r => r.Kind == kinds[i]).Select(r => (r.At, r.Amount)), Day);
+            }
+            session.Click(solid, "Daily");
+            for (int i = 0; i < 4; i++)
+            {
+                var ofKind = solids.Where(r => r.Kind == kinds[i]).Select(r => (r.At, r.Amount)).ToList();
+                Assert.Equal(ofKind.Sum(r => r.Amount), AssertShows(session, solidChart, i, ofKind, Week).Values.Sum());
+            }
+            Assert.Equal("Ounces", session.Read(() => solid.FindByName<ChartAxisTitle>("LeftAxis").Text));
+            Assert.Empty(Phone.PhonePlatform.Errors);
+        }
+
+        [Fact]
         public void WeekKeysEndSaturdaysAndTheFirstWeekWithRecords()
         {
             var vm = new LineChartViewModel(new Prism.Navigation.PageNavigationService(null), null);
@@ -109,8 +178,18 @@ namespace PrivaRo.Tests
             return session.ChooseBaby(baby);
         }
 
-        private static T Event<T>(string baby, DateTime start, DateTime end) where T : Event, new() =>
-            new T { Start = start.ToUniversalTime(), End = end.ToUniversalTime(), UserId = UserManager.UserObject.Id, BabyProfileId = baby };
+        private static T Event<T>(string baby, DateTime start, DateTime end, Action<T> set = null) where T : Event, new()
+        {
+            var e = new T { Start = start.ToUniversalTime(), End = end.ToUniversalTime(), UserId = UserManager.UserObject.Id, BabyProfileId = baby };
+            set?.Invoke(e);
+            return e;
+        }
+
+        /// <summary>
+        /// Records at the given hour of days before today, with their amounts.
+        /// </summary>
+        private static List<(DateTime At, double Amount)> Records(DateTime today, int hour, params (int DaysAgo, double Amount)[] records) =>
+            records.Select(r => (today.AddDays(-r.DaysAgo).AddHours(hour), r.Amount)).ToList();
 
         /// <summary>
         /// Posts records through a range upload path, as SyncManager does.

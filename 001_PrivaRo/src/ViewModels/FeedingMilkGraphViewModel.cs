@@ -308,24 +308,17 @@ namespace PrivaRo.ViewModels
                 // button is disabled.
                 if ((result1 != null && result1.HasValues) || (result2 != null && result2.HasValues))
                 {
-                    if (result1 != null && result1.HasValues)
-                    {
-                        ListFromServer = result1.ToObject<List<GraphDTO>>(); ;
-                        // Also converts result2 here without its own null check.
-                        ListFromServer2 = result2.ToObject<List<GraphDTO>>(); ;
+                    // A series with no records is an empty list, so both series get their zero
+                    // buckets and the buttons work whichever of the two has records.
+                    ListFromServer = (result1 != null && result1.HasValues) ? result1.ToObject<List<GraphDTO>>() : new List<GraphDTO>();
+                    ListFromServer2 = (result2 != null && result2.HasValues) ? result2.ToObject<List<GraphDTO>>() : new List<GraphDTO>();
 
-                        // Sets FirstSaturdayWithValue, which InitializeChartsButtons reads just
-                        // after to enable Previous.
-                        GetFirstDateFromList(ListFromServer); GetFirstDateFromList(ListFromServer2);
-                        LoadDailyViewOnList(ListFromServer, WeekEmpty, ListToShow, MaxValue1, "leftAxis");
-                        InitializeChartsButtons();
-                    }
-
-                    if (result2 != null && result2.HasValues)
-                    {
-                        ListFromServer2 = result2.ToObject<List<GraphDTO>>();
-                        LoadDailyViewOnList(ListFromServer2, WeekEmpty2, ListToShow2, MaxValue2, "rightAxis");
-                    }
+                    // Sets FirstSaturdayWithValue, which InitializeChartsButtons reads just
+                    // after to enable Previous.
+                    GetFirstDateFromList(ListFromServer); GetFirstDateFromList(ListFromServer2);
+                    LoadDailyViewOnList(ListFromServer, WeekEmpty, ListToShow, MaxValue1, "leftAxis");
+                    LoadDailyViewOnList(ListFromServer2, WeekEmpty2, ListToShow2, MaxValue2, "rightAxis");
+                    InitializeChartsButtons();
                 }
                 else
                 {
