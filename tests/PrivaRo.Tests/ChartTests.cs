@@ -138,6 +138,50 @@ namespace PrivaRo.Tests
         }
 
         [Fact]
+        public async Task BathAndDiaperChartsCountTheStoredRecords()
+        {
+            await using var session = await AppSession.StartAsync();
+            HomePage home = Home(session, out string baby);
+            DateTime today = DateTime.Today;
+            DateTime lastMonth = new DateTime(today.Year, today.Month, 1).AddMonths(-1);
+            var baths = Records(today, 19, (0, 1), (0, 1), (2, 1), (9, 1))
+                .Concat(Enumerable.Range(0, 25).Select(d => (At: lastMonth.AddDays(d).AddHours(8), Amount: 1.0))).ToList();
+            Upload(session, "bathtimerange", new BathDTO { Baths = baths.Select(r => Event<BathTime>(baby, r.At, r.At.AddMinutes(15))).ToList() });
+            var diapers = new[] { (0, true, false), (0, false, true), (0, true, true), (1, true, false), (1, true, false), (5, false, true), (12, true, true) }
+                .Select(r => (At: today.AddDays(-r.Item1).AddHours(6), Pee: r.Item2, Poop: r.Item3)).ToList();
+            Upload(session, "diaperrange", new DiaperDTO { Diapers = diapers.Select(r => Event<Diaper>(baby, r.At, r.At, d => { d.Pee = r.Pee; d.Poop = r.Poop; })).ToList() });
+
+            StackedColumnChart page = OpenChart<StackedColumnChart>(session, home, "b_bathing.png");
+            SfChart chart = page.FindByName<SfChart>("StackedGraph1");
+            NumericalAxis axis = page.FindByName<NumericalAxis>("YAxis");
+            Assert.Equal("Baths", session.Read(() => chart.Series[0].Label));
+            AssertShows(session, chart, 0, baths, Day);
+            session.Click(page, "Daily");
+            AssertShows(session, chart, 0, baths, Week);
+            session.Click(page, "Weekly");
+            double most = AssertShows(session, chart, 0, baths, Month).Values.Max();
+            Assert.Equal(baths.Sum(r => r.Amount), Points(session, chart, 0).Values.Sum());
+            // The interval is chosen for the axis top, as in every other view: 25 baths + 5 -> 10.
+            Assert.Equal(most + 5, session.Read(() => axis.Maximum));
+            Assert.Equal(10, session.Read(() => axis.Interval));
+            session.Tap(session.Find<Image>(page, i => Source(i) == "icon_cross1.png"));
+            home = session.WaitFor<HomePage>();
+
+            page = OpenChart<StackedColumnChart>(session, home, "b_diaper.png");
+            chart = page.FindByName<SfChart>("StackedGraph1");
+            var pees = diapers.Where(r => r.Pee).Select(r => (r.At, 1.0)).ToList();
+            var poops = diapers.Where(r => r.Poop).Select(r => (r.At, 1.0)).ToList();
+            Assert.Equal(new[] { "Pee", "Poop" }, session.Read(() => chart.Series.Take(2).Select(x => x.Label).ToArray()));
+            AssertShows(session, chart, 0, pees, Day);
+            AssertShows(session, chart, 1, poops, Day);
+            session.Click(page.FindByName<Button>("ButtonPrevious"));
+            AssertShows(session, chart, 0, pees, Day);
+            AssertShows(session, chart, 1, poops, Day);
+            Assert.Equal("Number of diapers", session.Read(() => page.FindByName<ChartAxisTitle>("LeftAxis").Text));
+            Assert.Empty(Phone.PhonePlatform.Errors);
+        }
+
+        [Fact]
         public void WeekKeysEndSaturdaysAndTheFirstWeekWithRecords()
         {
             var vm = new LineChartViewModel(new Prism.Navigation.PageNavigationService(null), null);

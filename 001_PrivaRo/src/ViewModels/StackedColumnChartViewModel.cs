@@ -651,7 +651,7 @@ namespace PrivaRo.ViewModels
 			// headroom above the tallest column. With one bath series at a max of 3, the axis runs
 			// to 8.
 			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Maximum = MaxValue1 + 5;
-			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Interval = IntervalValue(System.Convert.ToInt32(MaxValue1));
+			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Interval = IntervalValue(System.Convert.ToInt32(MaxValue1 + 5));
 
 			// Months were added newest first, so copying in reverse puts the oldest month on the
 			// left.
