@@ -182,6 +182,43 @@ namespace PrivaRo.Tests
         }
 
         [Fact]
+        public async Task SharingAChartMailsItAsAPdf()
+        {
+            await using var session = await AppSession.StartAsync();
+            HomePage home = Home(session, out string baby);
+            DateTime start = DateTime.Today.AddHours(1);
+            Upload(session, "SleepTimeRange", new SleepDTO { Sleeps = new[] { Event<SleepTime>(baby, start, start.AddMinutes(40)) } });
+
+            // A wrong address is refused and the share page stays open for another try.
+            Page chart = OpenChart<LineChart>(session, home, "b_sleep.png");
+            Share(session, chart, "grandma@example");
+            Assert.Equal("That email doesn't look right. Please try again.", session.Alerts.Last().Message);
+            Assert.IsType<Popup>(Rg.Plugins.Popup.Services.PopupNavigation.PopupStack.Single());
+            Share(session, Rg.Plugins.Popup.Services.PopupNavigation.PopupStack.Single(), " grandma@example.com ", sent: 1);
+
+            session.Tap(session.Find<Image>(chart, i => Source(i) == "icon_cross1.png"));
+            home = session.WaitFor<HomePage>();
+            chart = OpenChart<StackedColumnChart>(session, home, "b_bathing.png");
+            Share(session, chart, "grandpa@example.com", sent: 2);
+            session.Tap(session.Find<Image>(chart, i => Source(i) == "icon_cross1.png"));
+            home = session.WaitFor<HomePage>();
+            OpenChart<FeedingGraphsPage>(session, home, "b_feeding.png");
+            session.Do(() => session.ViewModel<FeedingGraphsPageViewModel>().OnTapMilkGraphCommand.Execute(null));
+            Share(session, session.WaitFor<FeedingMilkGraph>(), "aunt@example.com", sent: 3);
+
+            Assert.Equal(new[] { "grandma@example.com", "grandpa@example.com", "aunt@example.com" }, session.Server.Store.Mails.Select(m => m.To));
+            foreach (var mail in session.Server.Store.Mails)
+            {
+                Assert.Equal("Leo's chart from Ana Diaz", mail.Subject);
+                string pdf = System.Text.Encoding.Latin1.GetString(mail.Attachments.Single().Content);
+                Assert.StartsWith("%PDF", pdf);
+                Assert.Matches(@"/Subtype\s*/Image", pdf);
+            }
+            Assert.Empty(Rg.Plugins.Popup.Services.PopupNavigation.PopupStack);
+            Assert.Empty(Phone.PhonePlatform.Errors);
+        }
+
+        [Fact]
         public void WeekKeysEndSaturdaysAndTheFirstWeekWithRecords()
         {
             var vm = new LineChartViewModel(new Prism.Navigation.PageNavigationService(null), null);
@@ -249,6 +286,22 @@ namespace PrivaRo.Tests
             session.Tap(session.Find<Image>(home, i => Source(i) == activity));
             session.Tap(session.Find<Image>(home, i => Source(i) == "A_button_graph.png"));
             return session.WaitFor<T>();
+        }
+
+        /// <summary>
+        /// The toolbar's share icon (when root is the chart page), then the address and Send on
+        /// the share page; waits until the server has recorded that many mails.
+        /// </summary>
+        private static void Share(AppSession session, Page root, string email, int sent = 0)
+        {
+            if (!(root is Popup))
+            {
+                session.Tap(session.Find<Image>(root, i => Source(i) == "Button_Share.png"));
+                root = Rg.Plugins.Popup.Services.PopupNavigation.PopupStack.OfType<Popup>().Single();
+            }
+            session.Do(() => session.Find<Entry>(root).Text = email);
+            session.Click(root, "Send");
+            Assert.True(Phone.PhonePlatform.WaitUntil(() => session.Server.Store.Mails.Count == sent, TimeSpan.FromSeconds(30)));
         }
 
         private static string Source(Image image) => (image.Source as FileImageSource)?.File;
