@@ -198,7 +198,7 @@ namespace PrivaRo.ViewModels
                 getFormattedTime(_timePickerStartValue); getFormattedTime(_timePickerEndValue);
                 // The chosen local date plus time of day is stored in UTC; e.g. a date at midnight
                 // plus 18:30 gives that day's 18:30 local, then converted to UTC.
-                DateTime st = DatePickerStartValue.Add(_timePickerStartValue).ToUniversalTime();
+                DateTime st = DatePickerStartValue.Date.Add(_timePickerStartValue).ToUniversalTime();
                 // Start and end are the same instant, so a bath records a single moment rather
                 // than a span.
                 DateTime end = st;

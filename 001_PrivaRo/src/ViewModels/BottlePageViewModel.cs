@@ -131,7 +131,7 @@ namespace PrivaRo.ViewModels
             textColorFormulaBtn = "#7f8287";
             textColorBreastBtn = "#7f8287";
             // Date and time pickers start at the current local moment. The date keeps its
-            // time-of-day part here, which later gets the picker time added on top of it.
+            // time-of-day part here; the save takes only its date part.
             _datePickerStartValue = DateTime.Now;
             _timePickerStartValue = DateTime.Now.TimeOfDay;
             _oz = string.Empty;
@@ -169,9 +169,9 @@ namespace PrivaRo.ViewModels
                         getFormattedTime(_timePickerStartValue);
 
                         // DatePicker's value plus the picker time of day, e.g. 3 May 00:00 + 14:30
-                        // = 3 May 14:30 local. If the date still carries a time of day, the sum
-                        // goes past the chosen time.
-                        DateTime newTime = DatePickerStartValue.Add(TimePickerStartValue);
+                        // = 3 May 14:30 local. Only the date part is taken, as the date may still
+                        // carry a time of day.
+                        DateTime newTime = DatePickerStartValue.Date.Add(TimePickerStartValue);
                         // Stored in UTC, so the local date and time are converted using the
                         // device's time zone.
                         DateTime newTimeUniversal = newTime.ToUniversalTime();

@@ -197,7 +197,7 @@ namespace PrivaRo.ViewModels
 
                 // Same combination as the bottle screen: picker date plus picker time of day,
                 // taken as local time and then converted to UTC.
-                DateTime newTime = DatePickerValue.Add(TimePickerValue);
+                DateTime newTime = DatePickerValue.Date.Add(TimePickerValue);
                 DateTime newTimeUniversal = newTime.ToUniversalTime();
                 Diaper newDiaper = new Diaper
                 {

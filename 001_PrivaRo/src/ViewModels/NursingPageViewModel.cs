@@ -469,8 +469,8 @@ namespace PrivaRo.ViewModels
                     string EndTime1 = getFormattedTime(_timePickerEndValue);
                     // Each date picker value is combined with its time picker value, for example 2
                     // Mar plus 14:05 gives 2 Mar 14:05 local time, then converted to UTC.
-                    DateTime StartDateTime = DatePickerStartValue.Add(TimePickerStartValue);
-                    DateTime EndDateTime = DatePickerEndValue.Add(TimePickerEndValue);
+                    DateTime StartDateTime = DatePickerStartValue.Date.Add(TimePickerStartValue);
+                    DateTime EndDateTime = DatePickerEndValue.Date.Add(TimePickerEndValue);
                     DateTime StartTime = StartDateTime.ToUniversalTime();
                     DateTime EndTime = EndDateTime.ToUniversalTime();
                         

@@ -526,10 +526,10 @@ namespace PrivaRo.ViewModels
                 String auxEndTime = getFormattedTime(_timePickerEndValue);
 
                 // DatePicker values may still carry a time of day, for example the DateTime.Now
-                // set in the constructor. Adding the picker time on top of that would shift the
-                // result.
-                DateTime auxStart = DatePickerStartValue.Add(TimePickerStartValue);
-                DateTime auxEnd = DatePickerEndValue.Add(TimePickerEndValue);
+                // set in the constructor, so only their date part is combined with the picker
+                // time.
+                DateTime auxStart = DatePickerStartValue.Date.Add(TimePickerStartValue);
+                DateTime auxEnd = DatePickerEndValue.Date.Add(TimePickerEndValue);
 
                 DateTime startLocal = auxStart.ToUniversalTime();
                 DateTime endLocal = auxEnd.ToUniversalTime();

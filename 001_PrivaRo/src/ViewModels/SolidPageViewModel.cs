@@ -224,7 +224,7 @@ namespace PrivaRo.ViewModels
                         // DatePicker carries only the calendar date; adding the picker's TimeSpan
                         // gives the local instant, e.g. 2024-03-05 00:00 plus 14:30 gives 14:30
                         // that day, which is then converted to UTC.
-                        DateTime auxTime = DatePickerStartValue.Add(TimePickerStartValue);
+                        DateTime auxTime = DatePickerStartValue.Date.Add(TimePickerStartValue);
                         DateTime utcTime = auxTime.ToUniversalTime();
 
                         // A solid feeding is a point event, so Start and End hold the same UTC

@@ -544,8 +544,8 @@ namespace PrivaRo.ViewModels
                 {
                     BabyProfileId = UserManager.BabyProfileObject.Id,
                     UserId = UserManager.UserObject.Id,
-                    Start = (DatePickerStartValue + _timePickerStartValue).ToUniversalTime(),
-                    End = (DatePickerEndValue + _timePickerEndValue).ToUniversalTime(),
+                    Start = (DatePickerStartValue.Date + _timePickerStartValue).ToUniversalTime(),
+                    End = (DatePickerEndValue.Date + _timePickerEndValue).ToUniversalTime(),
                 };
 
                 // When validation fails, the base class supplies ErrorMessage and nothing is
