@@ -262,7 +262,8 @@ namespace PrivaRo.Tests
         internal static List<EventRow> Synced(AppSession session, EventKind kind, int count)
         {
             Assert.True(PhonePlatform.WaitUntil(() => session.Server.Store.Events.Count(e => e.Kind == kind) == count
-                && LocalRows() == 0, TimeSpan.FromSeconds(20)), "not synced: " + LocalRows() + " local rows, server " + session.Server.Store.Events.Count + " errors " + string.Join(";", PhonePlatform.Errors) + string.Join(";", session.Server.Store.Errors.Select(e => e.Message + e.StackTrace)) + " alerts " + string.Join(";", session.Alerts.Select(a => a.Message)));
+                && LocalRows() == 0, TimeSpan.FromSeconds(20)),
+                $"not synced: {LocalRows()} local rows; alerts: {string.Join("; ", session.Alerts.Select(a => a.Message))}");
             return session.Server.Store.Events.Where(e => e.Kind == kind).ToList();
         }
 
