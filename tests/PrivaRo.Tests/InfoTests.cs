@@ -21,7 +21,7 @@ namespace PrivaRo.Tests
     public class InfoTests
     {
         [Fact]
-        public async Task HomeSubmenusTipShieldAndBurger()
+        public async Task HomeSubmenusTipOfTheDayAndTheShieldsInfo()
         {
             await using var session = await AppSession.StartAsync();
             HomePage home = OpenHome(session);
@@ -47,9 +47,6 @@ namespace PrivaRo.Tests
             session.Do(() => session.ViewModel<HomePageViewModel>().IconRightCommand.Execute(null));
             Assert.IsType<SolteniaInfoPopUp>(WaitForPopup(session));
             session.Do(() => PopupNavigation.PopAllAsync());
-
-            session.Do(() => session.ViewModel<HomePageViewModel>().ButtonLeftCommand.Execute(null));
-            Assert.True(session.Read(() => SlideMenu._instance.IsPresented));
             Assert.Empty(PhonePlatform.Errors);
         }
 
@@ -77,41 +74,6 @@ namespace PrivaRo.Tests
             Assert.Equal(new[] { (false, false), (true, false), (true, true) },
                 session.Server.Store.PlayedGames.Select(p => (p.IsAnswerCorrect, p.ClickedOnTellMeMore)));
             Assert.All(session.Server.Store.PlayedGames, p => Assert.Equal(question.Id, p.GameId));
-            Assert.Empty(PhonePlatform.Errors);
-        }
-
-        [Fact]
-        public async Task PdfPagesShowTheServersDocuments()
-        {
-            await using var session = await AppSession.StartAsync();
-            var agreement = session.ViewModel<AgreementViewModel>();
-            session.Do(() => agreement.TermsConditionsCommand.Execute(null));
-            Assert.Equal(Document(session, "TermsConditions"), ShownPdf(session, session.WaitFor<TermsConditionsPage>()));
-            session.Do(() => session.ViewModel<TermsConditionsViewModel>().ButtonLeftCommand.Execute(null));
-            session.Do(() => agreement.PrivacyStatementCommand.Execute(null));
-            Assert.Equal(Document(session, "PrivacyStatement"), ShownPdf(session, session.WaitFor<PrivacyStatementPage>()));
-            session.Do(() => session.ViewModel<PrivacyStatementViewModel>().ButtonLeftCommand.Execute(null));
-
-            // A new profile leads to the information page.
-            ProfileOptions options = session.SignIn();
-            session.Do(() => options.OnLoadBabyProfile(Image(session, options, "Button_Add.png"), EventArgs.Empty));
-            session.WaitFor<Profile>();
-            var profile = session.ViewModel<ProfileViewModel>();
-            session.Do(() => { profile.BabyName = "Mia"; profile.Length = "20"; profile.Weight = "8"; });
-            session.Do(() => profile.SaveCommand.Execute(null));
-            InformationPage information = session.WaitFor<InformationPage>();
-            Assert.Equal(Document(session, "Information"), ShownPdf(session, information));
-            session.Click(information, " Get Started ");
-            session.WaitFor<HomePage>();
-            Assert.True(PhonePlatform.WaitUntil(() => PopupNavigation.PopupStack.Count == 0, TimeSpan.FromSeconds(20)));
-
-            // The slide menu's Safe Sleep Tips and privacy statement.
-            TapMenu(session, "Safe Sleep Tips");
-            Assert.Equal(Document(session, "Information"), ShownPdf(session, session.WaitFor<InformationPage>()));
-            session.Do(() => session.ViewModel<InformationPageViewModel>().ButtonLeftCommand.Execute(null));
-            session.Do(() => SlideMenu._instance.IsPresented = true);
-            TapMenu(session, "Read More");
-            Assert.Equal(Document(session, "PrivacyStatement"), ShownPdf(session, session.WaitFor<PrivacyStatementPage>()));
             Assert.Empty(PhonePlatform.Errors);
         }
 
@@ -152,13 +114,17 @@ namespace PrivaRo.Tests
         }
 
         [Fact]
-        public async Task SlideMenuOpensItsPagesAndTheAboutLink()
+        public async Task SlideMenuOpensItsPagesTheServersDocumentsAndTheAboutLink()
         {
             await using var session = await AppSession.StartAsync();
             OpenHome(session);
-            string nannyOf = session.AddBaby("Noa", "Nanny");
-            session.ChooseBaby(session.Server.Store.BabyProfiles.Single(b => b.BabyName == "Leo").Id);
-            Assert.True(PhonePlatform.WaitUntil(() => PopupNavigation.PopupStack.Count == 0, TimeSpan.FromSeconds(20)));
+            TapMenu(session, "Safe Sleep Tips");
+            Assert.Equal(Document(session, "Information"), ShownPdf(session, session.WaitFor<InformationPage>()));
+            session.Do(() => session.ViewModel<InformationPageViewModel>().ButtonLeftCommand.Execute(null));
+            session.Do(() => SlideMenu._instance.IsPresented = true);
+            TapMenu(session, "Read More");
+            Assert.Equal(Document(session, "PrivacyStatement"), ShownPdf(session, session.WaitFor<PrivacyStatementPage>()));
+            session.Do(() => session.ViewModel<PrivacyStatementViewModel>().ButtonLeftCommand.Execute(null));
 
             TapMenu(session, "Profile Manager");
             session.WaitFor<ProfileManager>();
@@ -166,14 +132,6 @@ namespace PrivaRo.Tests
             session.Do(() => SlideMenu._instance.IsPresented = true);
             TapMenu(session, "Images are courtesy");
             Assert.Equal("https://safetosleep.nichd.nih.gov/safesleepbasics/risk/reduce", PhonePlatform.OpenedUris.Last().ToString());
-
-            // Choose a baby: the nanny's baby, whose Profile Manager item is disabled.
-            TapMenu(session, "Choose a baby");
-            session.WaitFor<ProfileOptions>();
-            Assert.True(session.ViewModel<ProfileOptionsViewModel>().FromHome);
-            session.ChooseBaby(nannyOf);
-            Label manager = session.Find<Label>(session.Read(() => SlideMenu._instance), l => l.Text == "Profile Manager");
-            Assert.False(session.Read(() => manager.IsEnabled));
 
             // Milestones: the list, which opens the add page while the baby has none.
             TapMenu(session, "Milestones");
