@@ -140,9 +140,9 @@ namespace PrivaRo.ViewModels
 
             try
             {
-                // The picked date's own time of day is kept, so OriginHour is added on top of it;
-                // with the default DateTime.Now date, 14:00 chosen at 09:30 gives 23:30.
-                DateTime dt = _originDate.Add(OriginHour);
+                // Only the picked date's day is kept and OriginHour gives the time of day, so
+                // 14:00 chosen at 09:30 on the default date gives 14:00 today.
+                DateTime dt = _originDate.Date.Add(OriginHour);
                 string formattedTime = getFormattedTime(OriginHour);
                 // The schedule is posted in UTC, converted from the device's local time zone.
                 DateTime originDateTemp = dt.ToUniversalTime();
