@@ -73,13 +73,13 @@ namespace PrivaRo.Views.LoadingPopUpPages
         {
             try
             {
-                // Text is null until the user types; once typed and then cleared it is an empty
-                // string, so an emptied entry still counts as custom text here.
-                if (customeMilestone.Text != null && listView.SelectedItem == null)
+                // Text is null until the user types and empty once typed and then cleared; only
+                // a title with some text counts as custom text here.
+                if (!string.IsNullOrWhiteSpace(customeMilestone.Text) && listView.SelectedItem == null)
                 {
                     AddMilestoneViewModel.Instance.SelectedTitle = customeMilestone.Text;
                 }
-                else if (customeMilestone.Text == null && listView.SelectedItem != null)
+                else if (string.IsNullOrWhiteSpace(customeMilestone.Text) && listView.SelectedItem != null)
                 {
                     // Used only when the entry is empty; if both a typed title and a list pick
                     // exist, neither branch runs and SelectedTitle keeps its earlier value.
