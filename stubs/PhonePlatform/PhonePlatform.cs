@@ -23,6 +23,7 @@ namespace Phone
         private static readonly List<Exception> _errors = new List<Exception>();
         private static readonly TaskCompletionSource<bool> _quit = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
         private static MainLoop _loop;
+        private static PlatformServices _services;
 
         /// <summary>
         /// Where the app's files live (Application.Properties, isolated storage).
@@ -37,7 +38,8 @@ namespace Phone
         /// <summary>
         /// Sets Xamarin.Forms up on this process with the data folder (made if missing) and starts the
         /// main thread. Called again (say by the next test) it keeps the main thread, takes the new
-        /// data folder and forgets what was recorded and planned.
+        /// data folder, stops the timers the previous app started (a new launch is a new process)
+        /// and forgets what was recorded and planned.
         /// </summary>
         public static void Init(string dataFolder)
         {
@@ -53,14 +55,18 @@ namespace Phone
             User.Reset();
 
             if (_loop != null)
+            {
+                _services.StopTimers();
                 return;
+            }
 
             _loop = new MainLoop
             {
                 AfterEachItem = Screen.Update,
                 UnhandledException = RecordError,
             };
-            Device.PlatformServices = new PlatformServices(_loop);
+            _services = new PlatformServices(_loop);
+            Device.PlatformServices = _services;
             Device.Info = new PhoneDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             Device.SetFlowDirection(FlowDirection.LeftToRight);

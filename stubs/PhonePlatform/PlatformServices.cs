@@ -113,6 +113,11 @@ namespace Phone
             Timer timer = null;
             timer = new Timer(_ => _loop.Enqueue(() =>
             {
+                lock (_timers)
+                {
+                    if (!_timers.Contains(timer))
+                        return;
+                }
                 bool again;
                 try
                 {
@@ -141,6 +146,19 @@ namespace Phone
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
         {
             return new SizeRequest(Size.Zero);
+        }
+
+        /// <summary>
+        /// Stops every timer started so far: the app that started them is gone.
+        /// </summary>
+        internal void StopTimers()
+        {
+            lock (_timers)
+            {
+                foreach (Timer timer in _timers)
+                    timer.Dispose();
+                _timers.Clear();
+            }
         }
 
         private void Forget(Timer timer)
