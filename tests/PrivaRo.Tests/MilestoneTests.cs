@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Phone;
-using PrivaRo.Infrastructure;
 using PrivaRo.Models;
 using PrivaRo.ViewModels;
 using PrivaRo.Views;
@@ -24,13 +23,13 @@ namespace PrivaRo.Tests
         public async Task MilestoneAddedWithACustomTitleAndAPhotoIsPostedAndListed()
         {
             await using var session = await AppSession.StartAsync();
-            HomePage home = SignInWithBaby(session, out string babyId);
+            SignInWithBaby(session, out string babyId);
             string photo = Path.Combine(Path.GetTempPath(), "privaro-photo-" + Guid.NewGuid().ToString("N") + ".png");
             File.WriteAllBytes(photo, Photo());
             Environment.SetEnvironmentVariable("PRIVARO_PHOTO", photo);
             try
             {
-                OpenMilestones(session, home);
+                OpenMilestones(session);
                 // With none, the list opens the add page itself (unless the list's own push ends
                 // after it); the user closes it.
                 Assert.True(PhonePlatform.WaitUntil(() => MilestonesListPageViewModel.Instance.NoMilestones));
@@ -81,10 +80,10 @@ namespace PrivaRo.Tests
         public async Task TappedMilestoneIsShownAndItsEditKeepsTheStoredPhoto()
         {
             await using var session = await AppSession.StartAsync();
-            HomePage home = SignInWithBaby(session, out string babyId);
+            SignInWithBaby(session, out string babyId);
             byte[] picture = Photo();
             Post(session, babyId, "First smile", "1", picture);
-            OpenMilestones(session, home);
+            OpenMilestones(session);
             var list = session.WaitFor<MilestonesListPage>();
 
             session.Do(() => session.Find<ListView>(list).NotifyRowTapped(0, null));
@@ -116,9 +115,9 @@ namespace PrivaRo.Tests
         public async Task MilestoneIsDeletedFromTheEditPageAfterTheConfirm()
         {
             await using var session = await AppSession.StartAsync();
-            HomePage home = SignInWithBaby(session, out string babyId);
+            SignInWithBaby(session, out string babyId);
             Post(session, babyId, "First smile", "1", null);
-            OpenMilestones(session, home);
+            OpenMilestones(session);
             var list = session.WaitFor<MilestonesListPage>();
             session.Do(() => session.Find<ListView>(list).NotifyRowTapped(0, null));
             session.Click(PopupNavigation.PopupStack.Single(), "Edit");
@@ -138,10 +137,10 @@ namespace PrivaRo.Tests
         public async Task TickedMilestonesAreSharedByEmail()
         {
             await using var session = await AppSession.StartAsync();
-            HomePage home = SignInWithBaby(session, out string babyId);
+            SignInWithBaby(session, out string babyId);
             Post(session, babyId, "First smile", "1", null);
             Post(session, babyId, "First tooth", "9", Photo());
-            OpenMilestones(session, home);
+            OpenMilestones(session);
             var list = session.WaitFor<MilestonesListPage>();
             var ticks = Cards(session, list).Select(c => session.Find<Image>(c, i => Grid.GetColumn(i) == 1)).ToList();
             Assert.True(session.Read(() => ticks.All(t => !t.IsVisible)));
@@ -171,17 +170,16 @@ namespace PrivaRo.Tests
             Assert.Empty(PhonePlatform.Errors);
         }
 
-        private static HomePage SignInWithBaby(AppSession session, out string babyId)
+        private static void SignInWithBaby(AppSession session, out string babyId)
         {
             session.SignIn();
             babyId = session.AddBaby("Leo");
-            HomePage home = session.ChooseBaby(babyId);
+            session.ChooseBaby(babyId);
             // Home closes the loading page a few seconds after it shows.
             Assert.True(PhonePlatform.WaitUntil(() => PopupNavigation.PopupStack.Count == 0));
-            return home;
         }
 
-        private static void OpenMilestones(AppSession session, HomePage home)
+        private static void OpenMilestones(AppSession session)
         {
             session.Tap(session.Find<Label>(session.Read(() => Application.Current.MainPage), l => l.Text == "Milestones"));
         }
