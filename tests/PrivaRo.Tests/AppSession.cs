@@ -173,14 +173,18 @@ namespace PrivaRo.Tests
         }
 
         /// <summary>
-        /// Taps the baby's tile on ProfileOptions, until Home shows.
+        /// Taps the baby's tile on ProfileOptions, until Home shows and has closed the loading
+        /// page (a few seconds after it shows).
         /// </summary>
         public HomePage ChooseBaby(string id)
         {
             var options = WaitFor<ProfileOptions>();
             Image tile = Find<Image>(options, i => i.ClassId == id);
             Do(() => options.OnLoadBabyProfile(tile, EventArgs.Empty));
-            return WaitFor<HomePage>();
+            HomePage home = WaitFor<HomePage>();
+            Assert.True(PhonePlatform.WaitUntil(() => PopupNavigation.PopupStack.Count == 0, TimeSpan.FromSeconds(20)), "the loading page stayed");
+            Idle();
+            return home;
         }
 
         public async ValueTask DisposeAsync()

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Phone;
 using PrivaRo.Infrastructure;
 using PrivaRo.Models;
 using PrivaRo.ViewModels;
@@ -83,17 +84,17 @@ namespace PrivaRo.Tests
             session.Click(session.SignIn(), "Accept an invitation");
             try
             {
-                foreach (string seen in new[] { "12ab", session.Server.Store.Invitations.Single().Code })
+                foreach (var (seen, answer) in new[] { ("12ab", "Invalid QR code, please try again."), (session.Server.Store.Invitations.Single().Code, "New baby profile was assigned") })
                 {
                     ZXingScannerView.CodeSeenByCamera = seen;
                     session.Click(session.WaitFor<ProfileInvitation>(), "Scan Code");
+                    Assert.True(PhonePlatform.WaitUntil(() => session.Alerts.Any(a => a.Message == answer), TimeSpan.FromSeconds(30)), answer);
                 }
             }
             finally
             {
                 ZXingScannerView.CodeSeenByCamera = null;
             }
-            Assert.Contains(session.Alerts, a => a.Message == "Invalid QR code, please try again.");
             Assert.Equal("New baby profile was assigned", session.Alerts.Last().Message);
             Assert.Equal(new[] { "Leo", "New profile" }, Utils.BabyProfiles.Select(b => b.BabyName));
 

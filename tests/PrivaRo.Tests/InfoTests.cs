@@ -171,10 +171,7 @@ namespace PrivaRo.Tests
         private static HomePage OpenHome(AppSession session)
         {
             session.SignIn();
-            HomePage home = session.ChooseBaby(session.AddBaby("Leo"));
-            Assert.True(PhonePlatform.WaitUntil(() => PopupNavigation.PopupStack.Count == 0, TimeSpan.FromSeconds(20)));
-            session.Idle();
-            return home;
+            return session.ChooseBaby(session.AddBaby("Leo"));
         }
 
         private static Image Image(AppSession session, Element root, string file)

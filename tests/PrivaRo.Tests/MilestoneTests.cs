@@ -175,8 +175,6 @@ namespace PrivaRo.Tests
             session.SignIn();
             babyId = session.AddBaby("Leo");
             session.ChooseBaby(babyId);
-            // Home closes the loading page a few seconds after it shows.
-            Assert.True(PhonePlatform.WaitUntil(() => PopupNavigation.PopupStack.Count == 0));
         }
 
         private static void OpenMilestones(AppSession session)

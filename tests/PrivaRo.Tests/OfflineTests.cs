@@ -34,7 +34,6 @@ namespace PrivaRo.Tests
             Assert.True(PhonePlatform.WaitUntil(() => Utils.ListOfTips?.Count == session.Server.Store.Reference.Tips.Count));
 
             HomePage home = session.ChooseBaby(leo);
-            Assert.True(PhonePlatform.WaitUntil(() => PopupNavigation.PopupStack.Count == 0, TimeSpan.FromSeconds(20)));
             Assert.Equal("Offline mode. You can add your events and then it will sync.", session.ViewModel<HomePageViewModel>().ReminderBox);
             session.Tap(Image(session, home, "b_sleep.png"));
             Assert.Equal((true, false, false), session.Read(() => (Image(session, home, "A_button_add.png").IsEnabled,

@@ -100,7 +100,6 @@ namespace PrivaRo.Tests
             string miaId = session.AddBaby("Mia", "Nanny");
 
             HomePage home = session.ChooseBaby(leoId);
-            Assert.True(PhonePlatform.WaitUntil(() => PopupNavigation.PopupStack.Count == 0), "the loading page stayed");
 
             Assert.NotNull(session.Find<Label>(home, l => l.Text == "Leo"));
             Assert.NotNull(session.Find<Label>(home, l => l.Text == "10"));
