@@ -18,7 +18,7 @@ namespace PrivaRo.Tests
             await using var session = await StartAtHomeAsync();
             var page = OpenFeeding<NursingPage>(session, "Nursing");
             var vm = (NursingPageViewModel)page.BindingContext;
-            DateTime start = Minute(DateTime.Now.AddHours(-1)), end = start.AddMinutes(45);
+            DateTime start = Minute(DateTime.Now.AddHours(-2)), end = start.AddMinutes(72);
             session.Click(page, "Left");
             session.Do(() =>
             {
@@ -47,7 +47,7 @@ namespace PrivaRo.Tests
 
             session.Click(page, "Set");
             var history = OpenHistory(session, page, "Nursing History");
-            Assert.Contains(Clock(start) + ", 45m , Left | Inserted by Mother", Lines(session, history));
+            Assert.Contains(Clock(start) + ", 01h 12m , Left | Inserted by Mother", Lines(session, history));
             Assert.Empty(PhonePlatform.Errors);
         }
 

@@ -24,6 +24,7 @@ namespace PrivaRo.Tests
             session.Do(() => options.OnLoadBabyProfile(tile, EventArgs.Empty));
             Profile page = session.WaitFor<Profile>();
             var vm = session.ViewModel<ProfileViewModel>();
+            Assert.Equal(DateTime.Today.AddDays(1), session.Read(() => page.FindByName<DatePicker>("BirthDay").MaximumDate.Date));
 
             session.Do(() => { vm.BabyName = " "; vm.Length = "long"; vm.Weight = ""; vm.SaveCommand.Execute(null); });
             Assert.Equal("Information:", session.Alerts.Last().Title);
@@ -131,6 +132,11 @@ namespace PrivaRo.Tests
             Assert.Equal(("Yes", Color.FromHex("#5c2d91")), session.Read(() => (button.Text, button.BackgroundColor)));
             Assert.True(session.Server.Store.Users.Single().ContactMe);
             Assert.True(App.unitOfWork.UserRepository.GetAllAsync().Result.Single().ContactMe);
+
+            session.ChooseBaby(session.AddBaby("Leo"));
+            Menu(session, "Choose a baby");
+            options = session.WaitFor<ProfileOptions>();
+            Assert.NotNull(session.Find<Button>(options, b => b.Text == "Yes"));
         }
 
         /// <summary>

@@ -222,9 +222,7 @@ namespace PrivaRo.ViewModels
                                     TimeSpan nursingInTime = item.End.ToLocalTime().Subtract(item.Start.ToLocalTime());
                                     string Minuteaa = nursingInTime.ToString("mm");
                                     string Hoursaaa = nursingInTime.ToString("hh");
-                                    // Only minutes are shown for nursing, so a session of 1h05m
-                                    // displays as "05m". Hoursaaa is computed but never used.
-                                    StartDate = Minuteaa + "m " + (item.Right ? ", Right" : ", Left");
+                                    StartDate = Hoursaaa + "h " + Minuteaa + "m " + (item.Right ? ", Right" : ", Left");
                                     StartDate = item.Start.ToLocalTime().Hour.ToString("00") + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture) + ", " + StartDate;
                                     Type = "nursingicon.png";
                                     break;

@@ -294,6 +294,7 @@ namespace PrivaRo.ViewModels
                     // same object is written both remotely and locally.
                     var usertoChangeAux = new User { Id = UserManager.UserObject.Id, ObjectId = UserManager.UserObject.ObjectId, UserName = UserManager.UserObject.UserName, Email = UserManager.UserObject.Email, ContactMe = ContactMe };
                     await CloudService.InvokeApiAsync("/tables/user/", usertoChangeAux, HttpMethod.Put);
+                    UserManager.UserObject.ContactMe = ContactMe;
                     // Closes the loading popup opened above; on the error path PopAllAsync removes
                     // it instead.
                     await LoadingPopupPage.Instance.Twist();
