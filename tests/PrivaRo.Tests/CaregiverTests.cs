@@ -29,23 +29,24 @@ namespace PrivaRo.Tests
 
             session.Click(manager, "Invite");
             InvitePage invite = session.WaitFor<InvitePage>();
-            foreach (string email in new[] { "", "bea@example.com", "bea@example.com", "not-an-email", "cy@example.com", "dee@example.com" })
+            foreach (string email in new[] { "", "bea@example.com", "bea@example.com", "not-an-email", "Gina.Lopez@Example.net", "dee@example.com" })
             {
                 session.Do(() => { invite.FindByName<Picker>("RelationshipEntry").SelectedIndex = 3; invite.FindByName<Entry>("BabyNameEntry").Text = email; });
                 session.Click(invite, "Send");
             }
             Assert.Equal(new[] { "Please insert the Email.", "There was already sent an invitation to this email, please try another one or resend from Prfiles.", "That email doesn't look right. Please try again." },
                 session.Alerts.Where(a => a.Title == "Information:" || a.Title == "Oops ").Select(a => a.Message));
-            Assert.Equal(new[] { "bea@example.com", "cy@example.com", "dee@example.com" }, session.Server.Store.Invitations.Select(i => i.Email));
+            Assert.Equal(new[] { "bea@example.com", "Gina.Lopez@Example.net", "dee@example.com" }, session.Server.Store.Invitations.Select(i => i.Email));
             Assert.All(session.Server.Store.Invitations, i => Assert.Equal("4", i.RelationshipTypeId));
             Assert.NotNull(session.Find<Label>(invite, l => l.Text == "dee@example.com"));
 
             session.Tap(RowTaps(session, invite, "bea@example.com")[0]);
             Assert.Equal("Invitation was sent.", session.Alerts.Last().Message);
             session.Tap(RowTaps(session, invite, "dee@example.com")[1]);
-            Assert.Equal(new[] { "bea@example.com", "cy@example.com" }, session.Server.Store.Invitations.Select(i => i.Email));
+            Assert.Equal(new[] { "bea@example.com", "Gina.Lopez@Example.net" }, session.Server.Store.Invitations.Select(i => i.Email));
             string code = session.Server.Store.Invitations[0].Code, otherCode = session.Server.Store.Invitations[1].Code;
             Assert.Equal(2, session.Server.Store.Mails.Count(m => m.To == "bea@example.com" && m.Body.Contains(code)));
+            Assert.Single(session.Server.Store.Mails, m => m.To == "Gina.Lopez@Example.net" && m.Body.Contains(otherCode));
 
             session.Restart();
             AppSession.SetUser("Bea Ruiz", "bea@example.com");

@@ -199,14 +199,14 @@ namespace PrivaRo.Tests
             session.Tap(session.Find<Image>(chart, i => Source(i) == "icon_cross1.png"));
             home = session.WaitFor<HomePage>();
             chart = OpenChart<StackedColumnChart>(session, home, "b_bathing.png");
-            Share(session, chart, "grandpa@example.com", sent: 2);
+            Share(session, chart, "Tio.Pablo@Example.org", sent: 2);
             session.Tap(session.Find<Image>(chart, i => Source(i) == "icon_cross1.png"));
             home = session.WaitFor<HomePage>();
             OpenChart<FeedingGraphsPage>(session, home, "b_feeding.png");
             session.Do(() => session.ViewModel<FeedingGraphsPageViewModel>().OnTapMilkGraphCommand.Execute(null));
-            Share(session, session.WaitFor<FeedingMilkGraph>(), "aunt@example.com", sent: 3);
+            Share(session, session.WaitFor<FeedingMilkGraph>(), "Aunt@Example.com", sent: 3);
 
-            Assert.Equal(new[] { "grandma@example.com", "grandpa@example.com", "aunt@example.com" }, session.Server.Store.Mails.Select(m => m.To));
+            Assert.Equal(new[] { "grandma@example.com", "Tio.Pablo@Example.org", "Aunt@Example.com" }, session.Server.Store.Mails.Select(m => m.To));
             foreach (var mail in session.Server.Store.Mails)
             {
                 Assert.Equal("Leo's chart from Ana Diaz", mail.Subject);

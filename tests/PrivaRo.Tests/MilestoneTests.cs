@@ -157,11 +157,11 @@ namespace PrivaRo.Tests
             session.Do(() => session.Find<Entry>(popup).Text = "grandma");
             session.Click(popup, "Send");
             Assert.Equal("That email doesn't look right. Please try again.", session.Alerts.Last().Message);
-            session.Do(() => session.Find<Entry>(popup).Text = "grandma@example.com ");
+            session.Do(() => session.Find<Entry>(popup).Text = "Carlos.Mendez@Example.com ");
             session.Click(popup, "Send");
 
             var mail = session.Server.Store.Mails.Single();
-            Assert.Equal("grandma@example.com", mail.To);
+            Assert.Equal("Carlos.Mendez@Example.com", mail.To);
             Assert.Contains("First tooth", mail.Body);
             Assert.DoesNotContain("First smile", mail.Body);
             Assert.Single(mail.Attachments);
