@@ -77,9 +77,9 @@ namespace BRIRALIAMobileDataAccess
                 using (DatabaseContext context = new DatabaseContext(_databasePath))
                 {
                     dbSet = context.Set<T>();
-                    // Rows are loaded first because RemoveRange needs tracked entities; the list
-                    // argument is not consulted.
-                    T[] existing = await dbSet.ToArrayAsync();
+                    // With a list, only its rows are removed, so rows added after it was read
+                    // stay; without one, every row is loaded first and removed.
+                    T[] existing = list?.ToArray() ?? await dbSet.ToArrayAsync();
                     dbSet.RemoveRange(existing);
                     await context.SaveChangesAsync();
                 }

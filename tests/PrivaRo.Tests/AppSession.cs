@@ -156,13 +156,13 @@ namespace PrivaRo.Tests
         /// A baby profile of the signed-in user with the given relationship, posted as the profile
         /// page does, and the profile list refreshed.
         /// </summary>
-        public string AddBaby(string name, string relationshipName = "Mother")
+        public string AddBaby(string name, string relationshipName = "Mother", DateTime? born = null)
         {
             RelationshipType type = Utils.RelationshipTypes.First(t => t.RelationshipName == relationshipName);
             var baby = new BabyProfile
             {
                 BabyName = name,
-                DateOfBirth = DateTime.Today.AddMonths(-3),
+                DateOfBirth = born ?? DateTime.Today.AddMonths(-3),
                 Relationships = new List<Relationship> { new Relationship { UserId = UserManager.UserObject.Id, RelationshipTypeId = type.Id } }
             };
             string id = Cloud.InvokeApiAsync("/tables/BabyProfile", baby, HttpMethod.Post).Result.ToObject<string>();

@@ -23,7 +23,7 @@ namespace PrivaRo.Tests
             await using var session = await AppSession.StartAsync();
             HomePage home = Home(session, out string baby);
             DateTime today = DateTime.Today;
-            var sleeps = new[] { (0, 45), (0, 30), (1, 90), (3, 60), (9, 120), (16, 75), (40, 50) }
+            var sleeps = new[] { (0, 45), (0, 60), (1, 90), (3, 60), (9, 120), (16, 75), (40, 50) }
                 .Select(r => (At: today.AddDays(-r.Item1).AddHours(1).AddMinutes(r.Item2 % 7), Minutes: (double)r.Item2)).ToList();
             Upload(session, "SleepTimeRange", new SleepDTO { Sleeps = sleeps.Select(r => Event<SleepTime>(baby, r.At, r.At.AddMinutes(r.Minutes))).ToList() });
             var tummies = new[] { (0, 10), (2, 15) }.Select(r => (At: today.AddDays(-r.Item1).AddHours(2), Minutes: (double)r.Item2)).ToList();
@@ -33,6 +33,8 @@ namespace PrivaRo.Tests
             SfChart chart = page.FindByName<SfChart>("LineGraph1");
             Assert.Equal("Sleep time", chart.Title.Text);
             AssertShows(session, chart, 0, sleeps, Day);
+            // The scale follows today's total of two sleeps, above any single record.
+            Assert.Equal(105, session.Read(() => session.ViewModel<LineChartViewModel>().MaxValue));
             Assert.Equal(Day(Saturday(today).AddDays(-6)), Points(session, chart, 0).First().Key);
             Assert.True(Enabled(session, page, "ButtonPrevious"));
             Assert.False(Enabled(session, page, "ButtonNext"));

@@ -24,6 +24,8 @@ namespace PrivaRo.Tests
         public async Task HomeSubmenusTipOfTheDayAndTheShieldsInfo()
         {
             await using var session = await AppSession.StartAsync();
+            // A single tip is drawn again each time a page asks for one.
+            session.Server.Store.Reference.Tips.RemoveRange(1, session.Server.Store.Reference.Tips.Count - 1);
             HomePage home = OpenHome(session);
             Image add = Image(session, home, "A_button_add.png");
             Image schedule = Image(session, home, "A_button_Schedule.png");

@@ -42,6 +42,12 @@ namespace PrivaRo.Tests
             Assert.Equal(start.AddHours(2), (await unitOfWork.SleepRepository.GetAllAsync()).Single().End);
             Assert.Empty(await unitOfWork.TummyRepository.GetAllAsync());
 
+            // Clearing the rows a sync uploaded keeps a row saved after they were read.
+            var uploaded = await unitOfWork.SleepRepository.GetAllAsync("");
+            Assert.True(await unitOfWork.SleepRepository.AddAsync(new SleepTime { Start = start, End = start, UserId = "u2", BabyProfileId = "b1" }));
+            await unitOfWork.SleepRepository.ClearTable(uploaded);
+            Assert.Equal("u2", (await unitOfWork.SleepRepository.GetAllAsync()).Single().UserId);
+
             await unitOfWork.SleepRepository.ClearTable();
             Assert.Empty(await unitOfWork.SleepRepository.GetAllAsync());
         }

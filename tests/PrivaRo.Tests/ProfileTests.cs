@@ -109,6 +109,15 @@ namespace PrivaRo.Tests
             ProfileDetail detail = session.WaitFor<ProfileDetail>();
             var vm = session.ViewModel<ProfileDetailViewModel>();
             Assert.Equal(("Ada", "baby.jpg"), (vm.BabyName, vm.ImageUri));
+
+            // With the session gone the unlink fails: the loading page closes and the error shows.
+            await session.Cloud.LogoutAsync();
+            session.Do(() => vm.DeleteDataCommand.Execute(null));
+            Assert.Equal("Error", session.Alerts.Last().Title);
+            Assert.Empty(session.Read(() => PopupNavigation.PopupStack));
+            Assert.Same(detail, session.Page);
+            await session.Cloud.LoginAsync((await App.PCA.AcquireTokenAsync(Locations.Scopes, App.UiParent)).IdToken);
+
             session.Do(() => vm.DeleteDataCommand.Execute(null));
 
             session.WaitFor<ProfileOptions>();

@@ -97,7 +97,8 @@ namespace PrivaRo.Tests
                 Relationships = new List<Relationship> { new Relationship { UserId = UserManager.UserObject.Id, RelationshipTypeId = "1" } }
             };
             string leoId = session.Cloud.InvokeApiAsync("/tables/BabyProfile", leo, HttpMethod.Post).Result.ToObject<string>();
-            string miaId = session.AddBaby("Mia", "Nanny");
+            // The day before her fourth birthday (a span holding a leap day): 3 years and 11 months.
+            string miaId = session.AddBaby("Mia", "Nanny", DateTime.Today.AddYears(-4).AddDays(1));
 
             HomePage home = session.ChooseBaby(leoId);
 
@@ -115,12 +116,19 @@ namespace PrivaRo.Tests
             Label manager = session.Find<Label>(menu, l => l.Text == "Profile Manager");
             Assert.Equal((true, 1.0), session.Read(() => (manager.IsEnabled, manager.Opacity)));
 
+            var leoHome = session.ViewModel<HomePageViewModel>();
             session.Tap(session.Find<Label>(menu, l => l.Text == "Choose a baby"));
             home = session.ChooseBaby(miaId);
             menu = session.Read(() => (SlideMenu)session.App.MainPage);
             manager = session.Find<Label>(menu, l => l.Text == "Profile Manager");
             Assert.Equal((false, 0.2), session.Read(() => (manager.IsEnabled, manager.Opacity)));
             Assert.NotNull(session.Find<Label>(home, l => l.Text == "Mia"));
+            Assert.Equal(("47", "Months"), session.Read(() => (session.ViewModel<HomePageViewModel>().AgeToDisplay, session.ViewModel<HomePageViewModel>().AgeLabel)));
+
+            // The replaced Home's reminder timers have stopped: its 5-second box is left alone.
+            session.Do(() => leoHome.ReminderBox = "left");
+            await Task.Delay(TimeSpan.FromSeconds(6));
+            Assert.Equal("left", session.Read(() => leoHome.ReminderBox));
             Assert.Empty(PhonePlatform.Errors);
             Assert.Empty(session.Server.Store.Errors.Select(e => e.Message + e.StackTrace));
         }

@@ -211,14 +211,15 @@ namespace PrivaRo.Infrastructure
         }
 
         /// <summary>
-        /// async void: callers cannot await it, and failures in the popup pop are not seen by the
-        /// caller. The error report and connectivity check start before any popups are cleared.
+        /// async void: callers cannot await it. The error report and connectivity check start
+        /// before any popups are cleared; with no popup open there is nothing to pop.
         /// </summary>
         public async void HandleException(Exception ex)
         {
             ex.HandleException();
             Utils.CheckCurrentConnectivity();
-            await PopupNavigation.PopAllAsync();
+            if (PopupNavigation.PopupStack.Count > 0)
+                await PopupNavigation.PopAllAsync();
         }
 
         public async void NotifyUnauthenticated()

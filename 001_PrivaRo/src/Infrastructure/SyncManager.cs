@@ -9,8 +9,8 @@ using PrivaRo.Models.GraphsModels;
 namespace PrivaRo.Infrastructure
 {
     /// <summary>
-    /// Uploads the offline records of each kind, one kind at a time, and clears the local table
-    /// after the backend returns a result.
+    /// Uploads the offline records of each kind, one kind at a time, and removes the uploaded
+    /// records from the local table after the backend returns a result.
     /// </summary>
     public class SyncManager
     {      
@@ -36,12 +36,11 @@ namespace PrivaRo.Infrastructure
                 if (syncSleeps.Count() > 0)
                 {
                     var result = await CloudService.InvokeApiAsync("/tables/SleepTimeRange", sleepDTO, System.Net.Http.HttpMethod.Post);
-                    // The local table is cleared only when the upload returns a non-null result.
-                    // Records written between the read and the clear are removed without being
-                    // uploaded.
+                    // The uploaded records are removed only when the upload returns a non-null
+                    // result; records written since the read stay for the next sync.
                     if (result != null)
                     {
-                        await App.unitOfWork.SleepRepository.ClearTable();
+                        await App.unitOfWork.SleepRepository.ClearTable(syncSleeps);
                     }
                 }
 
@@ -55,7 +54,7 @@ namespace PrivaRo.Infrastructure
                     var result = await CloudService.InvokeApiAsync("/tables/tummytimerange", tummyDTO, System.Net.Http.HttpMethod.Post);
                     if (result != null)
                     {
-                        await App.unitOfWork.TummyRepository.ClearTable();
+                        await App.unitOfWork.TummyRepository.ClearTable(syncTummies);
                     }
                 }
 
@@ -69,7 +68,7 @@ namespace PrivaRo.Infrastructure
                     var result = await CloudService.InvokeApiAsync("/tables/nursingrange", nursingDTO, System.Net.Http.HttpMethod.Post);
                     if (result != null)
                     {
-                        await App.unitOfWork.NursingRepository.ClearTable();
+                        await App.unitOfWork.NursingRepository.ClearTable(syncNursing);
                     }
                 }
                 
@@ -83,7 +82,7 @@ namespace PrivaRo.Infrastructure
                     var result = await CloudService.InvokeApiAsync("/tables/bottlerange", bottleDTO, System.Net.Http.HttpMethod.Post);
                     if (result != null)
                     {
-                        await App.unitOfWork.BottleRepository.ClearTable();
+                        await App.unitOfWork.BottleRepository.ClearTable(syncBottle);
                     }
                 }
 
@@ -97,7 +96,7 @@ namespace PrivaRo.Infrastructure
                     var result = await CloudService.InvokeApiAsync("/tables/solidrange", solidDTO, System.Net.Http.HttpMethod.Post);
                     if (result != null)
                     {
-                        await App.unitOfWork.SolidRepository.ClearTable();
+                        await App.unitOfWork.SolidRepository.ClearTable(syncSolid);
                     }
                 }
 
@@ -111,7 +110,7 @@ namespace PrivaRo.Infrastructure
                     var result = await CloudService.InvokeApiAsync("/tables/bathtimerange", bathDTO, System.Net.Http.HttpMethod.Post);
                     if (result != null)
                     {
-                        await App.unitOfWork.BathRepository.ClearTable();
+                        await App.unitOfWork.BathRepository.ClearTable(syncBath);
                     }
                 }
 
@@ -125,7 +124,7 @@ namespace PrivaRo.Infrastructure
                     var result = await CloudService.InvokeApiAsync("/tables/diaperrange", diaperDTO, System.Net.Http.HttpMethod.Post);
                     if (result != null)
                     {
-                        await App.unitOfWork.DiaperRepository.ClearTable();
+                        await App.unitOfWork.DiaperRepository.ClearTable(syncDiaper);
                     }
                 }
                 return;

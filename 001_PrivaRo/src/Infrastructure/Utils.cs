@@ -39,13 +39,13 @@ namespace PrivaRo.Infrastructure
             Random rnd = new Random();
             int[] myRandomNo = new int[0];
             // Draws again until the index differs from the last tip shown, so the same tip never
-            // appears twice in a row.
+            // appears twice in a row, unless there is only one tip.
             do
             {
                 // Shuffles the index range 0..Count-1 by random keys and keeps the first, so every
                 // tip has the same chance each pass.
                 myRandomNo = (from t in Enumerable.Range(0, ListOfTips.Count).OrderBy(t => rnd.Next()).Take(1) select t).ToArray<int>();
-            } while (LastTip == myRandomNo[0]);
+            } while (ListOfTips.Count > 1 && LastTip == myRandomNo[0]);
             // Remembers the pick for the next call; it starts at int.MinValue, so the first draw
             // can never match it.
             LastTip = myRandomNo[0];

@@ -158,13 +158,18 @@ namespace PrivaRo.ViewModels
                     IsBusy = true;
                     
                     await PopupNavigation.PushAsync(new LoadingPopupPage(),true);
-                    // A null result leaves the loading popup open and the page in place; only the
-                    // exception paths pop it here.
+                    // A null result means the message was not taken; the popup is closed before
+                    // the alert and the page stays so the user can send again.
                     var result = await CloudService.InvokeApiAsync("/tables/ContactUs", contactUs, HttpMethod.Post);
                     if (result != null)
                     {
                         await LoadingPopupPage.Instance.Twist();
                         await NavigationService.GoBackAsync(null, true, true);
+                    }
+                    else
+                    {
+                        await PopupNavigation.PopAllAsync(true);
+                        await _dialogService.DisplayAlertAsync("Error", "Unable to send message", "OK");
                     }
                 } 
             }

@@ -663,17 +663,19 @@ namespace PrivaRo.ViewModels
             Utils.TipOfDay = Utils.GetTip();
         }
 
+        private bool _remindersStopped;
+
         /// <summary>
-        /// Three repeating timers that never stop: fetch schedules every 30 seconds, show the next
-        /// reminder every 5 seconds, and rebuild the messages every 10 seconds. They are started
-        /// only from the constructor's online path.
+        /// Three repeating timers: fetch schedules every 30 seconds, show the next reminder every
+        /// 5 seconds, and rebuild the messages every 10 seconds. They are started only from the
+        /// constructor's online path and stop once the page is destroyed.
         /// </summary>
         public void InitializeReminders()
         {
             Device.StartTimer(TimeSpan.FromSeconds(30), () =>
             {
                 LoadRemindersTipAsync();
-                return true; // runs again, or false to stop
+                return !_remindersStopped; // runs again, or false to stop
             });
             Device.StartTimer(TimeSpan.FromSeconds(5), () =>
             {
@@ -689,7 +691,7 @@ namespace PrivaRo.ViewModels
                 {
                     BoxColorAlert = "Orange";
                 }
-                return true; // runs again, or false to stop
+                return !_remindersStopped; // runs again, or false to stop
             });
             Device.StartTimer(TimeSpan.FromSeconds(10), () =>
             {
@@ -700,9 +702,14 @@ namespace PrivaRo.ViewModels
                     ListRemindersMsg.Clear();
                 }
                 ListRemindersMsg = Utils.LoadReminders(DayListReminders);
-                return true; // runs again, or false to stop
+                return !_remindersStopped; // runs again, or false to stop
             });
 
+        }
+
+        public override void Destroy()
+        {
+            _remindersStopped = true;
         }
 
         /// <summary>
@@ -855,9 +862,10 @@ namespace PrivaRo.ViewModels
                 totalMonths = 12 - (monthB - monthT + 1);
             }
 
-            // Whole years are taken from the day count using 365.25 days per year. For example,
-            // 800 days / 365.25 = 2.19, which floors to 2.
-            int years = Convert.ToInt32(Math.Floor((totalDays / 365.25)));
+            // Whole years are the birthdays passed: the year difference, less one while this
+            // year's birthday is still ahead. For example, born 15 March 2020 and today 14 March
+            // 2024 gives 3.
+            int years = date.Year - DateOfBirth.Year - (monthT < monthB || (monthT == monthB && dayT < dayB) ? 1 : 0);
             // Total months adds whole years as 12 months each to the month remainder. For example,
             // 2 years and 3 months gives 27.
             double monthsByYear = (years * 12) + totalMonths;

@@ -326,10 +326,6 @@ namespace PrivaRo.ViewModels
                 foreach (var val in weekValues)
                 {
                     var dias = val.KeyDay;
-                    // MaxValue tracks the largest single record, not the summed day total, so a
-                    // day with several records can plot above MaxValue.
-                    if (MaxValue < val.Amount)
-                        MaxValue = val.Amount;
                     if (dic.ContainsKey(dias))
                     {
                         dic[dias] += val.Amount;
@@ -339,9 +335,12 @@ namespace PrivaRo.ViewModels
 
                 }
                 // Totals are matched to the empty slots by key string; a day key with no matching
-                // slot is dropped silently.
+                // slot is dropped silently. MaxValue follows the summed day totals, as in the
+                // weekly and monthly views.
                 foreach (var day in dic.ToList())
                 {
+                    if (MaxValue < day.Value)
+                        MaxValue = (int)day.Value;
                     foreach (var currentDay in WeekEmpty)
                     {
 
@@ -408,8 +407,7 @@ namespace PrivaRo.ViewModels
 
             var list = dic.ToList();
 
-            // Here MaxValue is compared with the summed week total, unlike the daily view, which
-            // compares single records.
+            // Here MaxValue is compared with the summed week total, as in the daily view.
             foreach (var keyValue in list)
             {
                 if (MaxValue < keyValue.Value)

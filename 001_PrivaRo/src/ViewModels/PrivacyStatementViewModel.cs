@@ -30,7 +30,7 @@ namespace PrivaRo.ViewModels
             ButtonLeftCommand = new Command(async () => await ButtonBackCommandMethod());
             _toolbarVisible = true;
         }
-        public override void OnNavigatingTo(NavigationParameters parameters)
+        public override async void OnNavigatingTo(NavigationParameters parameters)
         {
             try
             {
@@ -41,11 +41,7 @@ namespace PrivaRo.ViewModels
                     // other source uses the cached statement or asks the API for it.
                     if ((string)parameters["from"] == "Agreement")
                     {
-                        Task.Run(async () =>
-                        {
-                            PdfDocumentStream = await Utils.DownloadPdfStream(Locations.PRIVACY_POLICY_BLOB_PATH);
-                        }).Wait();
-                        
+                        PdfDocumentStream = await Utils.DownloadPdfStream(Locations.PRIVACY_POLICY_BLOB_PATH);
                     }
                     else
                     {

@@ -155,6 +155,8 @@ namespace PrivaRo.ViewModels
             catch (Exception ex)
             {
                 ExceptionHandling.HandleException(ex);
+                await PopupNavigation.PopAllAsync();
+                await _dialogService.DisplayAlertAsync("Error", ex.Message, "OK");
             }
         }
     }

@@ -290,8 +290,8 @@ namespace PrivaRo.ViewModels
                         ContactMeColor = "#b4a0ff";
                         ContactMe = false;
                     }
-                    // Builds a reduced user carrying only identity fields and the new flag; the
-                    // same object is written both remotely and locally.
+                    // Builds a user carrying every field of the signed-in user with the new flag;
+                    // the same object is written both remotely and locally.
                     var usertoChangeAux = new User { Id = UserManager.UserObject.Id, ObjectId = UserManager.UserObject.ObjectId, UserName = UserManager.UserObject.UserName, Email = UserManager.UserObject.Email, ContactMe = ContactMe };
                     await CloudService.InvokeApiAsync("/tables/user/", usertoChangeAux, HttpMethod.Put);
                     UserManager.UserObject.ContactMe = ContactMe;
@@ -299,9 +299,7 @@ namespace PrivaRo.ViewModels
                     // it instead.
                     await LoadingPopupPage.Instance.Twist();
 
-                    // Not awaited, so the local write may still be running when the method
-                    // returns.
-                    App.unitOfWork.UserRepository.UpdateAsync(usertoChangeAux);
+                    await App.unitOfWork.UserRepository.UpdateAsync(usertoChangeAux);
                 }
             }
             catch (Exception ex)

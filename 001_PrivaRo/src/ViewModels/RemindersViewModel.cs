@@ -179,6 +179,7 @@ namespace PrivaRo.ViewModels
             }
             catch (UnauthorizedAccessException)
             {
+                await PopupNavigation.PopAllAsync();
                 NotifyUnauthenticated();
             }
             catch (Exception ex)

@@ -27,16 +27,13 @@ namespace PrivaRo.ViewModels
             ButtonLeftCommand = new Command(async () => await ButtonBackCommandMethod());
             _toolbarVisible = true;
         }
-        public void LoadInformationImage()
+        public async void LoadInformationImage()
         {
             try
             {
-                // Blocks the calling thread until the download finishes; any failure surfaces
-                // wrapped in an AggregateException and lands in the catch.
-                Task.Run(async () =>
-                {
-                    PdfDocumentStream = await Utils.DownloadPdfStream(Locations.TERMS_CONDITIONS_BLOB_PATH);
-                }).Wait();
+                // The download is awaited, so the calling thread is not blocked; any failure
+                // lands in the catch.
+                PdfDocumentStream = await Utils.DownloadPdfStream(Locations.TERMS_CONDITIONS_BLOB_PATH);
                 PopupNavigation.PopAllAsync(true);
             }
             catch (System.Exception e)

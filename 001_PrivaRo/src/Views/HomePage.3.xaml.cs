@@ -299,7 +299,7 @@ namespace PrivaRo.Views
             Place(feedbackTextStack, 1, 0, 1, 3);
             feedbackTextStack.Children.Add(new Editor
             {
-                Text = "Give us your feedback",
+                Placeholder = "Give us your feedback",
                 VerticalOptions = LayoutOptions.FillAndExpand
             });
             FramePopupFeedback.Children.Add(feedbackTextStack);

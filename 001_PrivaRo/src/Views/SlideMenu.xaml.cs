@@ -98,8 +98,8 @@ namespace PrivaRo.Views
                 if (await DisplayAlert("Sign Out", "Are you sure you want to sign out?", "Yes", "No"))
                 {
                     // The cloud session ends before the cached accounts and tables are removed; if
-                    // any awaited step throws, the steps after it never run and the rethrow leaves
-                    // the user signed in with partly cleared data.
+                    // any awaited step throws, the steps after it never run and the error is
+                    // reported, leaving the user on the menu with partly cleared data.
                     await CloudService.LogoutAsync();
                     // Every cached MSAL account is removed so the next sign-in cannot pick one up
                     // silently.
@@ -120,9 +120,9 @@ namespace PrivaRo.Views
                     vm.NavigateAbsoluteCommand.Execute("NavigationPage/LoginPage");
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                throw;
+                ExceptionHandling.HandleException(ex);
             }
 
         }
