@@ -28,9 +28,9 @@ namespace BRIRALIAMobileDataAccess
             {
                 using (DatabaseContext context = new DatabaseContext(_databasePath))
                 {
-                    // dbSet is overwritten on every call and belongs to a context that is disposed
-                    // when the call ends.
-                    dbSet = context.Set<T>();
+                    // Each call takes the set of its own context, which is disposed when the call
+                    // ends.
+                    var dbSet = context.Set<T>();
                     await dbSet.AddAsync(entity);
                     await context.SaveChangesAsync();
                     return true;
@@ -55,7 +55,7 @@ namespace BRIRALIAMobileDataAccess
             {
                 using (DatabaseContext context = new DatabaseContext(_databasePath))
                 {
-                    dbSet = context.Set<T>();
+                    var dbSet = context.Set<T>();
                     IQueryable<T> query = dbSet;
                     foreach (var includeProperty in includeProperties.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                     {
@@ -76,7 +76,7 @@ namespace BRIRALIAMobileDataAccess
             {
                 using (DatabaseContext context = new DatabaseContext(_databasePath))
                 {
-                    dbSet = context.Set<T>();
+                    var dbSet = context.Set<T>();
                     // With a list, only its rows are removed, so rows added after it was read
                     // stay; without one, every row is loaded first and removed.
                     T[] existing = list?.ToArray() ?? await dbSet.ToArrayAsync();
@@ -91,27 +91,24 @@ namespace BRIRALIAMobileDataAccess
 
 
         }
-        public Task<T> GetByIdAsync(Expression<Func<T, bool>> filter = null)
+        public async Task<T> GetByIdAsync(Expression<Func<T, bool>> filter = null)
         {
             try
             {
                 using (DatabaseContext context = new DatabaseContext(_databasePath))
                 {
-                    dbSet = context.Set<T>();
+                    var dbSet = context.Set<T>();
                     IQueryable<T> query = dbSet;
 
                     if (filter != null)
                     {
                         query = query.Where(filter);
                     }
-                    // The task is returned without awaiting, so the context is disposed before the
-                    // query runs and the catch does not see its failure.
-                    return query.FirstOrDefaultAsync();
+                    return await query.FirstOrDefaultAsync();
                 }
             }
             catch (Exception)
             {
-                // Returns a null Task rather than a Task holding null, so awaiting it throws.
                 return null;
             }
         }
@@ -127,7 +124,7 @@ namespace BRIRALIAMobileDataAccess
             {
                 using (DatabaseContext context = new DatabaseContext(_databasePath))
                 {
-                    dbSet = context.Set<T>();
+                    var dbSet = context.Set<T>();
                     // Marks every column modified, so the whole row is written, including
                     // unchanged values.
                     context.Entry(entity).State = EntityState.Modified;
