@@ -283,9 +283,9 @@ namespace PrivaRo.Tests
         }
 
         /// <summary>
-        /// The time as the history shows it: 24-hour clock with AM/PM.
+        /// The time as the history shows it: 12-hour clock with AM/PM.
         /// </summary>
-        internal static string Clock(DateTime at) => at.ToString("HH:mm ", CultureInfo.InvariantCulture) + at.ToString("tt", CultureInfo.InvariantCulture);
+        internal static string Clock(DateTime at) => at.ToString("hh:mm ", CultureInfo.InvariantCulture) + at.ToString("tt", CultureInfo.InvariantCulture);
 
         /// <summary>
         /// The history list's cells as the list view makes them: each day's heading, then each

@@ -191,7 +191,7 @@ namespace PrivaRo.Infrastructure
 
         public async static Task<System.IO.Stream> DownloadPdfStream(string URL)
         {
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             var response = await httpClient.GetAsync(URL);
             // A 302 is followed once by hand to the Location URL; a further redirect from there is
             // not followed.

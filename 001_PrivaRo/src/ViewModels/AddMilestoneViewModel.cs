@@ -547,7 +547,8 @@ namespace PrivaRo.ViewModels
 
             using (MemoryStream memoryStream = new MemoryStream())
             {
-                file.GetStream().CopyTo(memoryStream);
+                using (Stream stream = file.GetStream())
+                    stream.CopyTo(memoryStream);
                 // The media file is released as soon as its bytes are copied, since only the byte
                 // array is used from here on.
                 file.Dispose();

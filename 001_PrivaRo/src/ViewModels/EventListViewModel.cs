@@ -206,16 +206,16 @@ namespace PrivaRo.ViewModels
                                     TimeSpan sleepInTime = item.End.ToLocalTime().Subtract(item.Start.ToLocalTime());
                                     string Minutes = sleepInTime.ToString("mm");
                                     string Hours = sleepInTime.ToString("hh") + "h " + Minutes + "m";
-                                    // The hour is 24-hour padded yet still gets an AM/PM suffix,
-                                    // giving for example "14:05 PM, 01h 30m".
-                                    StartDate = item.Start.ToLocalTime().Hour.ToString("00") + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture) + ", " + Hours;
+                                    // The hour is on the 12-hour clock with an AM/PM suffix,
+                                    // giving for example "02:05 PM, 01h 30m".
+                                    StartDate = item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture) + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture) + ", " + Hours;
                                     Type = "sleepicon.png";
                                     break;
                                 case EventTypeEnum.tummytime:
                                     TimeSpan tummyInTime = item.End.ToLocalTime().Subtract(item.Start.ToLocalTime());
                                     string Minutea = tummyInTime.ToString("mm");
                                     string Hoursa = tummyInTime.ToString("hh") + "h " + Minutea + "m";
-                                    StartDate = item.Start.ToLocalTime().Hour.ToString("00") + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture) + ", " + Hoursa;
+                                    StartDate = item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture) + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture) + ", " + Hoursa;
                                     Type = "tummyicon.png";
                                     break;
                                 case EventTypeEnum.nursing:
@@ -223,12 +223,12 @@ namespace PrivaRo.ViewModels
                                     string Minuteaa = nursingInTime.ToString("mm");
                                     string Hoursaaa = nursingInTime.ToString("hh");
                                     StartDate = Hoursaaa + "h " + Minuteaa + "m " + (item.Right ? ", Right" : ", Left");
-                                    StartDate = item.Start.ToLocalTime().Hour.ToString("00") + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture) + ", " + StartDate;
+                                    StartDate = item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture) + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture) + ", " + StartDate;
                                     Type = "nursingicon.png";
                                     break;
                                 case EventTypeEnum.bottle:
                                     StartDate = string.Format("{0}:{1} {2}, {3} {4} oz"
-                                         , item.Start.ToLocalTime().Hour.ToString("00")
+                                         , item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture)
                                          , item.Start.ToLocalTime().Minute.ToString("00")
                                          , item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture)
                                          , item.Formula ? "Formula" : "Breast"
@@ -241,7 +241,7 @@ namespace PrivaRo.ViewModels
                                     // first one set wins, and "Other" applies when none are set.
                                     string SolidType = item.Fruit ? "Fruit" : item.Veggie ? "Veggie" : item.Meat ? "Meat" : "Other";
                                     StartDate = string.Format("{0}:{1} {2}, {3} {4} oz"
-                                         , item.Start.ToLocalTime().Hour.ToString("00")
+                                         , item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture)
                                          , item.Start.ToLocalTime().Minute.ToString("00")
                                          , item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture)
                                          , SolidType
@@ -250,12 +250,12 @@ namespace PrivaRo.ViewModels
                                     Type = "solidicon.png";
                                     break;
                                 case EventTypeEnum.bath:
-                                    StartDate = item.Start.ToLocalTime().Hour.ToString("00") + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture);
+                                    StartDate = item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture) + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture);
                                     Type = "bathitem.png";
                                     break;
                                 case EventTypeEnum.diaper:
                                     // An item with neither Pee nor Poop set is labeled "Poop".
-                                    StartDate = item.Start.ToLocalTime().Hour.ToString("00") + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture) + ", " + ((item.Pee) && (item.Poop) ? "Pee&Poop" : (item.Pee) ? "Pee" : "Poop");
+                                    StartDate = item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture) + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture) + ", " + ((item.Pee) && (item.Poop) ? "Pee&Poop" : (item.Pee) ? "Pee" : "Poop");
                                     Type = "diappericon.png";
                                     break;
                             }

@@ -137,13 +137,14 @@ namespace PrivaRo.ViewModels
         }
 
         /// <summary>
-        /// IsBusy is checked but not set here. The finally block reloads the list whether the
-        /// invitation was sent, rejected by validation or failed.
+        /// IsBusy holds off a second send until this one ends. The finally block reloads the list
+        /// whether the invitation was sent, rejected by validation or failed.
         /// </summary>
         async Task SendInvitation()
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
 
             await PopupNavigation.PushAsync(new LoadingPopupPage(), true);
 
@@ -190,6 +191,7 @@ namespace PrivaRo.ViewModels
             finally
             {
                 await PopupNavigation.PopAllAsync(true);
+                IsBusy = false;
                 LoadPendingInvitations();
             }
         }

@@ -206,6 +206,7 @@ namespace PrivaRo.ViewModels
         {
 			if (IsBusy)
 				return;
+            IsBusy = true;
             try
             {
                 FooterVisible = true;
@@ -269,6 +270,10 @@ namespace PrivaRo.ViewModels
             {
                 ExceptionHandling.HandleException(e);
                 Utils.CheckCurrentConnectivity();
+            }
+            finally
+            {
+                IsBusy = false;
             }
         }
 

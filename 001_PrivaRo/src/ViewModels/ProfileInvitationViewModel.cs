@@ -72,6 +72,7 @@ namespace PrivaRo.ViewModels
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
             await PopupNavigation.PushAsync(new LoadingPopupPage());
             try
             {
@@ -141,6 +142,7 @@ namespace PrivaRo.ViewModels
             finally
             {
                 await PopupNavigation.PopAllAsync();
+                IsBusy = false;
             }
 
         }

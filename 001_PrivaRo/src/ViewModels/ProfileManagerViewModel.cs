@@ -164,6 +164,7 @@ namespace PrivaRo.ViewModels
         {
             if (IsBusy)
                 return;
+            IsBusy = true;
 
             
             await PopupNavigation.PushAsync(new LoadingPopupPage());
@@ -189,7 +190,9 @@ namespace PrivaRo.ViewModels
                     {
                         await CloudService.InvokeApiAsync("/tables/relationship", value.Relationship, HttpMethod.Delete);
                         // Reloads without awaiting; the finally below can pop the reload's loading
-                        // popup before it finishes.
+                        // popup before it finishes. IsBusy is cleared first, or the reload's guard
+                        // would drop it.
+                        IsBusy = false;
                         LoadRelationships();
                     }
                 }

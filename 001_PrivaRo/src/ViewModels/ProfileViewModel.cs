@@ -721,9 +721,10 @@ namespace PrivaRo.ViewModels
             var filename = Path.GetFileName(file.Path);
             using (MemoryStream memoryStream = new MemoryStream())
             {
-                // The media file is copied fully into memory and then disposed, so its stream is
-                // not used after this point.
-                file.GetStream().CopyTo(memoryStream);
+                // The media file is copied fully into memory and then disposed, with its stream,
+                // so neither is used after this point.
+                using (Stream stream = file.GetStream())
+                    stream.CopyTo(memoryStream);
                 file.Dispose();
                 photo.ImageStream = memoryStream.ToArray();
             }

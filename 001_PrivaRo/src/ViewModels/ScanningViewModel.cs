@@ -81,7 +81,7 @@ namespace PrivaRo.ViewModels
 
         bool IsValidCodeQR(string codeQR)
         {
-            var regex = new Regex(@"^[0-9]{6}$");
+            var regex = new Regex(@"^[0-9]{6}\z");
             if(regex.IsMatch(codeQR))
             {               
                 return true;

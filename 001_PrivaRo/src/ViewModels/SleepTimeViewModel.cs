@@ -400,6 +400,7 @@ namespace PrivaRo.ViewModels
 
             try
             {                                
+                IsBusy = true;
                 SleepTime auxST = new SleepTime()
                 {
                     BabyProfileId = UserManager.BabyProfileObject.Id,
@@ -590,6 +591,8 @@ namespace PrivaRo.ViewModels
             {
                 if (await _dialogService.DisplayAlertAsync("Confirm", "If you go back, timer progress will get lost", "Yes", "Cancel"))
                 {
+                    // Ends the ticking, as the progress is dropped.
+                    Stop = true;
                     // Going Back
                     await NavigationService.GoBackAsync(null, null, true);
                 }

@@ -69,9 +69,9 @@ namespace PrivaRo.ViewModels
             // only checked online.
             if (!App.OfflineMode)
             {
-                // Only the first relationship of the baby profile decides the role; an empty list
-                // throws here and is caught by the constructor.
-                var relationshipType = UserManager.BabyProfileObject.Relationships.FirstOrDefault().RelationshipTypeId;
+                // Only the first relationship of the baby profile decides the role; with none,
+                // the user is not admin.
+                var relationshipType = UserManager.BabyProfileObject.Relationships?.FirstOrDefault()?.RelationshipTypeId;
 
                 if (CheckIfUserIsAdmin(relationshipType))
                 {
@@ -94,10 +94,10 @@ namespace PrivaRo.ViewModels
         private bool CheckIfUserIsAdmin(string relationshipType)
         {
             // Blocks on the async repository call with .Result; a relationship type with no
-            // matching record yields null and throws on IsAdmin.
+            // matching record is not admin.
             var relations = App.unitOfWork.RelationshipTypeRepository.GetAllAsync("").Result.Where(x => x.Id == relationshipType).FirstOrDefault();
 
-            return relations.IsAdmin;
+            return relations?.IsAdmin == true;
         }
     }
 }

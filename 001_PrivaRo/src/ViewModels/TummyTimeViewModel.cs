@@ -688,9 +688,10 @@ namespace PrivaRo.ViewModels
                     this.EnableReset = true;
                 }
                 
-                // At 00:19:59 the button text is "Stop", so StartTimer takes the stop branch. This
-                // caps a session near twenty minutes and disables Start until reset or save.
-                if (this.Chronometer == "00:19:59")
+                // From 00:19:59 on, while ticking, the button text is "Stop", so StartTimer takes
+                // the stop branch. This caps a session near twenty minutes and disables Start
+                // until reset or save.
+                if (ts >= TimeSpan.FromSeconds(1199) && !Stop)
                 {
                     await this.StartTimer();
                     this.EnableStart = false;
@@ -715,6 +716,8 @@ namespace PrivaRo.ViewModels
             {
                 if (await this._dialogService.DisplayAlertAsync("Confirm", "If you go back, timer progress will get lost", "Yes", "Cancel"))
                 {
+                    // Ends the ticking, as the progress is dropped.
+                    Stop = true;
                     await this.NavigationService.GoBackAsync();
                 }
             }
