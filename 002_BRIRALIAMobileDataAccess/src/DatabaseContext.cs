@@ -31,10 +31,10 @@ namespace BRIRALIAMobileDataAccess
 
         public DbSet<Tip> Tips { get; set; }
 
-        public string _databasePath { get; set; }
+        public string DatabasePath { get; set; }
         public DatabaseContext(string databasePath)
         {
-            _databasePath = databasePath; 
+            DatabasePath = databasePath; 
         }
 
         public void InitializeDatabase()
@@ -46,7 +46,7 @@ namespace BRIRALIAMobileDataAccess
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder) {
             // The path is read here, so it must be set before first use of the context.
-            optionsBuilder.UseSqlite($"Filename={_databasePath}");
+            optionsBuilder.UseSqlite($"Filename={DatabasePath}");
             optionsBuilder.EnableSensitiveDataLogging(true);
         }
 

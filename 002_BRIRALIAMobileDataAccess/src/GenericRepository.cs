@@ -14,7 +14,6 @@ namespace BRIRALIAMobileDataAccess
     /// </summary>
     public class GenericRepository<T> : IGenericRepository<T> where T : class
     {
-        internal DbSet<T> dbSet;
         private readonly string _databasePath;
 
         public GenericRepository(string dbpath)
@@ -124,7 +123,6 @@ namespace BRIRALIAMobileDataAccess
             {
                 using (DatabaseContext context = new DatabaseContext(_databasePath))
                 {
-                    var dbSet = context.Set<T>();
                     // Marks every column modified, so the whole row is written, including
                     // unchanged values.
                     context.Entry(entity).State = EntityState.Modified;
