@@ -102,11 +102,11 @@ namespace PrivaRo.CustomToolbar
         {
             InitializeRowsColumns();
             mainLabel.Text = LabelText;
-            buttonLeft.Source = (string)ButtonLeftImageSource;
-            (buttonLeft as Object as VisualElement).IsVisible = ButtonLeftIsVisible;
-            (buttonSave as Object as VisualElement).IsVisible = ButtonSaveIsVisible;
-            (iconRight as Object as VisualElement).IsVisible = IconRightIsVisible;
-            iconRight.Source = (string)IconRightImageSource;
+            buttonLeft.Source = ButtonLeftImageSource;
+            buttonLeft.IsVisible = ButtonLeftIsVisible;
+            buttonSave.IsVisible = ButtonSaveIsVisible;
+            iconRight.IsVisible = IconRightIsVisible;
+            iconRight.Source = IconRightImageSource;
 
             // Overwrites the source set just above with ImageSourceText.
             iconRight.Source = ImageSourceText;

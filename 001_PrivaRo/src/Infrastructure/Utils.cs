@@ -199,13 +199,11 @@ namespace PrivaRo.Infrastructure
             {
                 var newUrl = response.Headers.Location.AbsoluteUri;
                 var responseNew = await httpClient.GetAsync(newUrl);
-                var stream = await responseNew.Content.ReadAsStreamAsync();
-                return stream;
+                return await responseNew.Content.ReadAsStreamAsync();
             }
             else
             {
-                var stream = await response.Content.ReadAsStreamAsync();
-                return stream;
+                return await response.Content.ReadAsStreamAsync();
             }
         }
     }

@@ -132,7 +132,7 @@ namespace PrivaRo.ViewModels
             }
             catch (Exception e)
             {
-                ExceptionHandling.HandleException((e));
+                ExceptionHandling.HandleException(e);
             }
         }
 

@@ -454,7 +454,7 @@ namespace PrivaRo.ViewModels
 
             for (var i = 0; i < emptyList.Count; i++)
             {
-                listToShow.Add((emptyList.ElementAt(i)));
+                listToShow.Add(emptyList.ElementAt(i));
             }
         }
         #endregion
@@ -519,7 +519,7 @@ namespace PrivaRo.ViewModels
 
             for (var i = 0; i < emptyList.Count; i++)
             {
-                listToShow.Add((emptyList.ElementAt(i)));
+                listToShow.Add(emptyList.ElementAt(i));
             }
         }
 

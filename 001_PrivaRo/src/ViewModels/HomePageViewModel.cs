@@ -872,7 +872,7 @@ namespace PrivaRo.ViewModels
 
             AgeInDays = totalDays.ToString();
             AgeInMonths = monthsByYear.ToString();
-            AgeInYears = (years).ToString();
+            AgeInYears = years.ToString();
 
             //display age in day/month logic
             if (monthsByYear < 1)

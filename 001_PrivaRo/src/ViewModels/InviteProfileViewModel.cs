@@ -1,4 +1,3 @@
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Prism.Navigation;
 using Prism.Services;
@@ -163,12 +162,11 @@ namespace PrivaRo.ViewModels
                     //1.Email
                     var isValidEmail = System.Text.RegularExpressions.Regex.IsMatch(newInvitation.Email, Utils.emailRegex);
 
-                    string myJson = JsonConvert.SerializeObject(newInvitation);
                     //valid email
                     if (isValidEmail)
                     {                 
                         
-                        var invitation = await CloudService.InvokeApiAsync("/tables/Invitation", newInvitation, HttpMethod.Post);
+                        await CloudService.InvokeApiAsync("/tables/Invitation", newInvitation, HttpMethod.Post);
                         await LoadingPopupPage.Instance.Twist();
                     }
                     else
@@ -273,7 +271,7 @@ namespace PrivaRo.ViewModels
 
             try
             {                
-                var invitation = await CloudService.InvokeApiAsync("/tables/Invitation/ReSendInvitation", obj, HttpMethod.Post);
+                await CloudService.InvokeApiAsync("/tables/Invitation/ReSendInvitation", obj, HttpMethod.Post);
 
                 await PopupNavigation.PopAllAsync(true);
                 await Application.Current.MainPage.DisplayAlert("Profile Manager ",
@@ -304,7 +302,7 @@ namespace PrivaRo.ViewModels
                 var displayAlert = await _dialogService.DisplayAlertAsync("Confirm", "Are you sure you want to delete this Invitation?", "Yes", "No");
                 if (displayAlert)
                 {
-                    var invitation = await CloudService.InvokeApiAsync("/tables/Invitation", value, HttpMethod.Delete);
+                    await CloudService.InvokeApiAsync("/tables/Invitation", value, HttpMethod.Delete);
                     LoadPendingInvitations(true);
                 }
 

@@ -27,7 +27,7 @@ namespace PrivaRo.ViewModels
 
 
         #endregion
-        #region Porperties
+        #region Properties
         #region commands
 
         public List<GraphDTO> ListFromServer { get; set; }

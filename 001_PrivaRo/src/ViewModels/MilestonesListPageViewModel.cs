@@ -210,7 +210,6 @@ namespace PrivaRo.ViewModels
             try
             {
                 FooterVisible = true;
-                List<Milestone> milestoneResult = new List<Milestone>();
                 List<Milestone> milestoneList = new List<Milestone>();
 
                 // Throws if BabyProfileObject is null; the catch logs it and checks connectivity.
@@ -286,7 +285,7 @@ namespace PrivaRo.ViewModels
             await fileUtil.SaveImage(imageStream, imageName);
 
             // Builds the full local path, e.g. root "/data" and name "7.jpg" give "/data/7.jpg".
-            return "" + rootFolder + '/' + imageName;
+            return rootFolder + '/' + imageName;
         }
 
         public override void OnNavigatingTo(NavigationParameters parameters)

@@ -31,7 +31,7 @@ namespace PrivaRo.ViewModels
         /// </summary>
         private Stopwatch watch = new Stopwatch();
 
-        #region Consturctor
+        #region Constructor
 
         public NursingPageViewModel(INavigationService navigationService, IPageDialogService dialogService) : base(
             navigationService, dialogService)
@@ -412,8 +412,7 @@ namespace PrivaRo.ViewModels
                 // resume it restarts accumulation.
                 watch.Start();
                 TimeSpan ts = watch.Elapsed;
-                string currentTime = String.Format("{0:00}:{1:00}:{2:00}", ts.Hours, ts.Minutes, ts.Seconds);
-                Chronometer = currentTime;
+                Chronometer = String.Format("{0:00}:{1:00}:{2:00}", ts.Hours, ts.Minutes, ts.Seconds);
 
                 // A paused timer is detected here, at most one second late, so the stop time can
                 // lag the button press by up to one tick.
@@ -465,8 +464,8 @@ namespace PrivaRo.ViewModels
             {
                 if (isLeft || IsRight)
                 {
-                    string StartTime1 = getFormattedTime(_timePickerStartValue);
-                    string EndTime1 = getFormattedTime(_timePickerEndValue);
+                    getFormattedTime(_timePickerStartValue);
+                    getFormattedTime(_timePickerEndValue);
                     // Each date picker value is combined with its time picker value, for example 2
                     // Mar plus 14:05 gives 2 Mar 14:05 local time, then converted to UTC.
                     DateTime StartDateTime = DatePickerStartValue.Date.Add(TimePickerStartValue);
@@ -591,7 +590,7 @@ namespace PrivaRo.ViewModels
             else
             {
                 IsLeft = true;
-                BackgroundLeftBtn = "Orange"; ;
+                BackgroundLeftBtn = "Orange";
                 TextColorLeftBtn = "White";
             }
 

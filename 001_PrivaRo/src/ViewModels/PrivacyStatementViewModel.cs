@@ -60,8 +60,7 @@ namespace PrivaRo.ViewModels
                         // an empty document.
                         if (documentBytes!= null)
                         {
-                            System.IO.Stream stream = new System.IO.MemoryStream(documentBytes);
-                            PdfDocumentStream = stream;
+                            PdfDocumentStream = new System.IO.MemoryStream(documentBytes);
                         }
                     }
                     PopupNavigation.PopAllAsync(true);
@@ -71,7 +70,7 @@ namespace PrivaRo.ViewModels
             {
                 PopupNavigation.PopAllAsync(true);
                 _dialogService.DisplayAlertAsync("Could Not Connect", "Please check your internet connection and try again.", "OK");
-                ExceptionHandling.HandleException((e));
+                ExceptionHandling.HandleException(e);
             }
             finally
             {

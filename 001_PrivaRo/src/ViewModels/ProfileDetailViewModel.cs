@@ -118,10 +118,8 @@ namespace PrivaRo.ViewModels
                         // Local image file name is the profile id followed by the image type, for
                         // example id "42" with ".png" gives "42.png" under the root folder.
                         var fileName = $"{UserManager.BabyProfileObject.Id}{UserManager.BabyProfileObject.ImageType}";
-                        string localPath = string.Format("{0}/{1}", fileUtil.GetRootFolder().Path,
+                        ImageUri = string.Format("{0}/{1}", fileUtil.GetRootFolder().Path,
                         fileName);
-
-                        ImageUri = localPath;
                     }
                 }
 

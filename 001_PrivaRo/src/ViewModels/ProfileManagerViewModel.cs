@@ -139,8 +139,7 @@ namespace PrivaRo.ViewModels
                 // still be null.
                 if (RelationshipActiveUsers == null || RelationshipActiveUsers.Count == 0)
                 {
-                    List<RelationshipsUsers> auxk = new List<RelationshipsUsers>();
-                    RelationshipActiveUsers = auxk;
+                    RelationshipActiveUsers = new List<RelationshipsUsers>();
                     NoProfilesLabelVisible = true;
                 }
             }

@@ -174,8 +174,7 @@ namespace PrivaRo.ViewModels
                     // an empty result a later non-empty load stays hidden.
                     return;
                 }
-                List<Schedule> newLista = new List<Schedule>();
-                Schedules = newLista;
+                Schedules = new List<Schedule>();
                 ListIsVisible = false;
                 NoRecordsFound = true;
             }

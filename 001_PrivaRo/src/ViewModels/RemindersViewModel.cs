@@ -143,14 +143,13 @@ namespace PrivaRo.ViewModels
                 // Only the picked date's day is kept and OriginHour gives the time of day, so
                 // 14:00 chosen at 09:30 on the default date gives 14:00 today.
                 DateTime dt = _originDate.Date.Add(OriginHour);
-                string formattedTime = getFormattedTime(OriginHour);
+                getFormattedTime(OriginHour);
                 // The schedule is posted in UTC, converted from the device's local time zone.
                 DateTime originDateTemp = dt.ToUniversalTime();
                 // EventTypeStr stays null unless OnNavigatingTo received a "from" for sleep,
                 // tummy, feeding or bath; bottle, solid and other values set nothing.
-                string EventType = EventTypeStr;
                 string frequencyID = GetFrequencyId(FrequencySelected);
-                Schedule auxST = new Schedule() { BabyProfileId = UserManager.BabyProfileObject.Id, FrequencyId = frequencyID, OriginDate = originDateTemp, EventTypeId = EventType, UserId = UserManager.UserObject.Id};
+                Schedule auxST = new Schedule() { BabyProfileId = UserManager.BabyProfileObject.Id, FrequencyId = frequencyID, OriginDate = originDateTemp, EventTypeId = EventTypeStr, UserId = UserManager.UserObject.Id};
                 // IsBusy is only set after validation passes, so an invalid schedule shows
                 // ErrorMessage without the loading popup.
                 if (IsValidSchedule(auxST))

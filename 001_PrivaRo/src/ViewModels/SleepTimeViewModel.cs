@@ -523,8 +523,8 @@ namespace PrivaRo.ViewModels
 
             try
             {
-                String auxStartTime = getFormattedTime(_timePickerStartValue);
-                String auxEndTime = getFormattedTime(_timePickerEndValue);
+                getFormattedTime(_timePickerStartValue);
+                getFormattedTime(_timePickerEndValue);
 
                 // DatePicker values may still carry a time of day, for example the DateTime.Now
                 // set in the constructor, so only their date part is combined with the picker

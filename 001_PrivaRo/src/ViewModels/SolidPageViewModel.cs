@@ -10,7 +10,6 @@ using PrivaRo.Infrastructure;
 using PrivaRo.Models;
 using PrivaRo.Services;
 using Xamarin.Forms;
-using static PrivaRo.ViewModels.SolidPageViewModel;
 using PrivaRo.Views;
 
 namespace PrivaRo.ViewModels
@@ -194,7 +193,7 @@ namespace PrivaRo.ViewModels
         }
         #endregion
 
-        #region Metods
+        #region Methods
         /// <summary>
         /// Validates the kind and amount, builds a Solid stamped in UTC, saves it locally and
         /// starts a cloud sync when online. Every failure path ends with IsBusy cleared and the tip
@@ -266,8 +265,7 @@ namespace PrivaRo.ViewModels
                                 // The sync is started without being awaited, so the save path
                                 // never waits on the network and exceptions thrown by the sync are
                                 // not caught by the handlers below.
-                                Task syncTask = new Task(() => SyncManager.SyncronizeAll(CloudService));
-                                syncTask.Start();
+                                new Task(() => SyncManager.SyncronizeAll(CloudService)).Start();
                             }
                         }
                         else

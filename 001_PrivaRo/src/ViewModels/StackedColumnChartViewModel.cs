@@ -445,7 +445,7 @@ namespace PrivaRo.ViewModels
 
 			if (val >= 500)
 			{
-				return Convert.ToInt32(val / 20);
+				return val / 20;
 			}
 
 			return 1;
@@ -651,7 +651,7 @@ namespace PrivaRo.ViewModels
 			// headroom above the tallest column. With one bath series at a max of 3, the axis runs
 			// to 8.
 			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Maximum = MaxValue1 + 5;
-			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Interval = IntervalValue(System.Convert.ToInt32(MaxValue1 + 5));
+			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Interval = IntervalValue(MaxValue1 + 5);
 
 			// Months were added newest first, so copying in reverse puts the oldest month on the
 			// left.
@@ -746,7 +746,7 @@ namespace PrivaRo.ViewModels
 			// column. For example, pee max 6 plus poop max 4 plus 5 gives 15, and
 			// IntervalValue(15) gives 1.
 			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Maximum = MaxValue1 + MaxValue2 + 5;
-			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Interval = IntervalValue(System.Convert.ToInt32(MaxValue1 + MaxValue2 + 5));
+			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Interval = IntervalValue(MaxValue1 + MaxValue2 + 5);
 
 
 
@@ -797,7 +797,7 @@ namespace PrivaRo.ViewModels
 			}
 
 			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Maximum = MaxValue1 + 5;
-			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Interval = IntervalValue(System.Convert.ToInt32(MaxValue1 + 5));
+			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Interval = IntervalValue(MaxValue1 + 5);
 
 			// Weekly ranges are already oldest first, so they are copied in order.
 			for (int i = 0; i < WeekEmpty1.Count; i++)
@@ -887,7 +887,7 @@ namespace PrivaRo.ViewModels
 			}
 
 			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Maximum = MaxValue1 + MaxValue2 + 5;
-			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Interval = IntervalValue(System.Convert.ToInt32(MaxValue1 + MaxValue2 + 5));
+			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Interval = IntervalValue(MaxValue1 + MaxValue2 + 5);
 
 
 
@@ -948,7 +948,7 @@ namespace PrivaRo.ViewModels
 			}
 
 			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Maximum = MaxValue1 + 5;
-			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Interval = IntervalValue(System.Convert.ToInt32(MaxValue1 + 5));
+			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Interval = IntervalValue(MaxValue1 + 5);
 
 			// Reads the seven points from index 6 down to 0 so the chart runs Sunday to Saturday.
 			// This relies on GenerateEmptyWeekDailyView having produced exactly seven points.
@@ -1047,7 +1047,7 @@ namespace PrivaRo.ViewModels
 			}
 
 			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Maximum = MaxValue1 + MaxValue2 + 5;
-			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Interval = IntervalValue(System.Convert.ToInt32(MaxValue1 + MaxValue2 + 5));
+			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Interval = IntervalValue(MaxValue1 + MaxValue2 + 5);
 
 			for (int i = 6; i >= 0; i--)
 			{
@@ -1074,8 +1074,7 @@ namespace PrivaRo.ViewModels
 			List<GraphDTO> listFiltered = ListFromServer;
 			if (keyFrequencyType.Equals(KeyFrequencyType.Daily))
 			{
-				DateTime current = EndSaturdayIterator;
-				DateTime sunday = Utils.GetDateZeroTime(current.AddDays(-6));
+				DateTime sunday = Utils.GetDateZeroTime(EndSaturdayIterator.AddDays(-6));
 				listFiltered = ListFromServer.Where(x => x.Date >= sunday && x.End <= Utils.GetDateEndTime(EndSaturdayIterator)).ToList();
 			}
 
@@ -1199,7 +1198,7 @@ namespace PrivaRo.ViewModels
 			}
 			// All four solid series stack, so their maxima add. For example, 4+3+2+1+5 gives 15.
 			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Maximum = MaxValue1 + MaxValue2 + MaxValue3 + MaxValue4 + 5;
-			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Interval = IntervalValue(System.Convert.ToInt32(MaxValue1 + MaxValue2 + MaxValue3 + MaxValue4 + 5));
+			StackedColumnChart.Instance.FindByName<NumericalAxis>("YAxis").Interval = IntervalValue(MaxValue1 + MaxValue2 + MaxValue3 + MaxValue4 + 5);
 
 
 		}

@@ -40,7 +40,7 @@ namespace PrivaRo.ViewModels
             {
                 PopupNavigation.PopAllAsync(true);
                 _dialogService.DisplayAlertAsync("Could Not Connect", "Please check your internet connection and try again.", "OK");
-                ExceptionHandling.HandleException((e));
+                ExceptionHandling.HandleException(e);
             }
             finally
             {

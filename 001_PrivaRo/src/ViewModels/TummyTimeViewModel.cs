@@ -535,8 +535,8 @@ namespace PrivaRo.ViewModels
 
             try
             {
-                string auxString = this.getFormattedTime(_timePickerStartValue);
-                string tmp = this.getFormattedTime(_timePickerEndValue);
+                this.getFormattedTime(_timePickerStartValue);
+                this.getFormattedTime(_timePickerEndValue);
                 // Each bound is the date picker value plus the time picker offset, converted to
                 // UTC. For example, a midnight date plus 14:30 gives 14:30 local before
                 // conversion.

@@ -16,7 +16,7 @@ namespace PrivaRo.Views
             // The right axis styles the Bottle series, so its blue must match columnSeries2; the
             // left axis uses orange to match columnSeries1.
             rightAxis.AxisLineStyle.StrokeColor = Color.Blue;
-            rightAxis.AxisLineStyle.StrokeWidth = (double)5.0;
+            rightAxis.AxisLineStyle.StrokeWidth = 5.0;
             rightAxis.LabelStyle.TextColor = Color.Blue;
             TheLabel.TextColor = Color.Blue;
 
@@ -24,7 +24,7 @@ namespace PrivaRo.Views
             columnSeries2.Color = Color.Blue;
 
             leftAxis.AxisLineStyle.StrokeColor = Color.Orange;
-            leftAxis.AxisLineStyle.StrokeWidth = (double)5.0;
+            leftAxis.AxisLineStyle.StrokeWidth = 5.0;
             leftAxis.LabelStyle.TextColor = Color.Orange;
             NursingText.TextColor = Color.Orange;
 

@@ -21,7 +21,7 @@ namespace PrivaRo.Views
 
         public ICloudService CloudService
         {
-            get { return (ICloudService)ServiceLocator.Get<ICloudService>(); }
+            get { return ServiceLocator.Get<ICloudService>(); }
         }
 
         public IPlatform PlatformProvider
