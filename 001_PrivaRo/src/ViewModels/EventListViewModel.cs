@@ -27,7 +27,7 @@ namespace PrivaRo.ViewModels
         private string iconBar;
         public IPageDialogService _dialogService;
         private bool _visibleNoElements;
-        private ObservableCollection<EventsList> _event;
+        private ObservableCollection<EventsList> _events;
 
 
         public Command DeleteEventCommand { get; }     
@@ -37,7 +37,7 @@ namespace PrivaRo.ViewModels
             : base(navigationService, dialogService)
         {
             this._dialogService = dialogService;
-            _event = new ObservableCollection<EventsList>(); 
+            _events = new ObservableCollection<EventsList>(); 
 
             // The command is typed on EventsListItem, so the view must bind the tapped item itself
             // as the command parameter.
@@ -72,10 +72,10 @@ namespace PrivaRo.ViewModels
         #region BindingProperties
         public ObservableCollection<EventsList> Events
         {
-            get { return _event; }
+            get { return _events; }
             set
             {
-                SetProperty(ref _event, value);
+                SetProperty(ref _events, value);
             }
 
         }
@@ -155,7 +155,7 @@ namespace PrivaRo.ViewModels
         /// without a retry. fromDelete skips pushing the loading popup, because DeleteEventAsync
         /// has already shown one. The finally block pops every popup either way.
         /// </summary>
-        public async void LoadEventAsync(EventTypeEnum EventType, bool fromDelete = false)
+        public async void LoadEventAsync(EventTypeEnum eventType, bool fromDelete = false)
         {
             if (IsBusy)
                 return;
@@ -167,7 +167,7 @@ namespace PrivaRo.ViewModels
                     await Rg.Plugins.Popup.Services.PopupNavigation.PushAsync(new LoadingPopupPage());
                 // Server-side event type ids are the numeric values of EventTypeEnum, so
                 // reordering that enum changes which events get fetched.
-                var items = await CloudService.InvokeApiAsync("/tables/EventByBabyProfileId?babyProfileId=" + UserManager.BabyProfileObject.Id + "&idEvent=" + (int)EventType, HttpMethod.Get);
+                var items = await CloudService.InvokeApiAsync("/tables/EventByBabyProfileId?babyProfileId=" + UserManager.BabyProfileObject.Id + "&idEvent=" + (int)eventType, HttpMethod.Get);
 
 
                 if (items.HasValues)
@@ -184,13 +184,13 @@ namespace PrivaRo.ViewModels
 
                     foreach (var group in eventsGroup)
                     {
-                        var List = new EventsList();
+                        var section = new EventsList();
                         // group.Key is already a local date, so this second ToLocalTime only
                         // matters if that key's Kind is not Local.
-                        List.Heading = SetTodayYesterdayTitle(group.Key.ToLocalTime());
+                        section.Heading = GetTodayYesterdayTitle(group.Key.ToLocalTime());
 
-                        string StartDate = string.Empty;
-                        string Type = string.Empty;
+                        string startDate = string.Empty;
+                        string icon = string.Empty;
                         foreach (var item in group.eventGroup)
                         {
 
@@ -204,59 +204,59 @@ namespace PrivaRo.ViewModels
                                     // negative span, where End is before Start, shows with no
                                     // sign.
                                     TimeSpan sleepInTime = item.End.ToLocalTime().Subtract(item.Start.ToLocalTime());
-                                    string Minutes = sleepInTime.ToString("mm");
-                                    string Hours = sleepInTime.ToString("hh") + "h " + Minutes + "m";
+                                    string sleepMinutes = sleepInTime.ToString("mm");
+                                    string sleepDuration = sleepInTime.ToString("hh") + "h " + sleepMinutes + "m";
                                     // The hour is on the 12-hour clock with an AM/PM suffix,
                                     // giving for example "02:05 PM, 01h 30m".
-                                    StartDate = item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture) + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture) + ", " + Hours;
-                                    Type = "sleepicon.png";
+                                    startDate = item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture) + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture) + ", " + sleepDuration;
+                                    icon = "sleepicon.png";
                                     break;
                                 case EventTypeEnum.tummytime:
                                     TimeSpan tummyInTime = item.End.ToLocalTime().Subtract(item.Start.ToLocalTime());
-                                    string Minutea = tummyInTime.ToString("mm");
-                                    string Hoursa = tummyInTime.ToString("hh") + "h " + Minutea + "m";
-                                    StartDate = item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture) + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture) + ", " + Hoursa;
-                                    Type = "tummyicon.png";
+                                    string tummyMinutes = tummyInTime.ToString("mm");
+                                    string tummyDuration = tummyInTime.ToString("hh") + "h " + tummyMinutes + "m";
+                                    startDate = item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture) + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture) + ", " + tummyDuration;
+                                    icon = "tummyicon.png";
                                     break;
                                 case EventTypeEnum.nursing:
                                     TimeSpan nursingInTime = item.End.ToLocalTime().Subtract(item.Start.ToLocalTime());
-                                    string Minuteaa = nursingInTime.ToString("mm");
-                                    string Hoursaaa = nursingInTime.ToString("hh");
-                                    StartDate = Hoursaaa + "h " + Minuteaa + "m " + (item.Right ? ", Right" : ", Left");
-                                    StartDate = item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture) + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture) + ", " + StartDate;
-                                    Type = "nursingicon.png";
+                                    string nursingMinutes = nursingInTime.ToString("mm");
+                                    string nursingHours = nursingInTime.ToString("hh");
+                                    startDate = nursingHours + "h " + nursingMinutes + "m " + (item.Right ? ", Right" : ", Left");
+                                    startDate = item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture) + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture) + ", " + startDate;
+                                    icon = "nursingicon.png";
                                     break;
                                 case EventTypeEnum.bottle:
-                                    StartDate = string.Format("{0}:{1} {2}, {3} {4} oz"
+                                    startDate = string.Format("{0}:{1} {2}, {3} {4} oz"
                                          , item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture)
                                          , item.Start.ToLocalTime().Minute.ToString("00")
                                          , item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture)
                                          , item.Formula ? "Formula" : "Breast"
                                          , item.Amount
                                          );
-                                    Type = "bottleicon.png";
+                                    icon = "bottleicon.png";
                                     break;
                                 case EventTypeEnum.solid:
                                     // The flags are checked in order Fruit, Veggie, Meat, so the
                                     // first one set wins, and "Other" applies when none are set.
-                                    string SolidType = item.Fruit ? "Fruit" : item.Veggie ? "Veggie" : item.Meat ? "Meat" : "Other";
-                                    StartDate = string.Format("{0}:{1} {2}, {3} {4} oz"
+                                    string solidType = item.Fruit ? "Fruit" : item.Veggie ? "Veggie" : item.Meat ? "Meat" : "Other";
+                                    startDate = string.Format("{0}:{1} {2}, {3} {4} oz"
                                          , item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture)
                                          , item.Start.ToLocalTime().Minute.ToString("00")
                                          , item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture)
-                                         , SolidType
+                                         , solidType
                                          , item.Amount
                                          );
-                                    Type = "solidicon.png";
+                                    icon = "solidicon.png";
                                     break;
                                 case EventTypeEnum.bath:
-                                    StartDate = item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture) + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture);
-                                    Type = "bathitem.png";
+                                    startDate = item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture) + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture);
+                                    icon = "bathitem.png";
                                     break;
                                 case EventTypeEnum.diaper:
                                     // An item with neither Pee nor Poop set is labeled "Poop".
-                                    StartDate = item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture) + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture) + ", " + ((item.Pee) && (item.Poop) ? "Pee&Poop" : (item.Pee) ? "Pee" : "Poop");
-                                    Type = "diappericon.png";
+                                    startDate = item.Start.ToLocalTime().ToString("hh", CultureInfo.InvariantCulture) + ":" + item.Start.ToLocalTime().Minute.ToString("00") + " " + item.Start.ToLocalTime().ToString("tt", CultureInfo.InvariantCulture) + ", " + ((item.Pee) && (item.Poop) ? "Pee&Poop" : (item.Pee) ? "Pee" : "Poop");
+                                    icon = "diappericon.png";
                                     break;
                             }
 
@@ -264,28 +264,27 @@ namespace PrivaRo.ViewModels
 
                             var eventItem = new EventsListItem()
                             {
-                                StartDate = StartDate,
+                                StartDate = startDate,
                                 Id = item.Id,
-                                Type = Type,
+                                Type = icon,
                                 Relationship = "Inserted by " + item.RealtionshipType
                             };
 
                             // Inserting at 0 reverses the ascending order, so the latest event in
                             // the day comes first.
-                            List.Insert(0, eventItem);
+                            section.Insert(0, eventItem);
                         }
                         // Groups are added onto whatever Events already holds. A reload without
                         // clearing first would duplicate every section, which is why the delete
                         // path clears before reloading.
-                        Events.Insert(0, List);
+                        Events.Insert(0, section);
                     }
                 }
                 else
                 {
                     // An empty result replaces the collection and shows the empty-state flag.
                     // VisibleNoElements is never set back to false in this class.
-                    var catEvents = new ObservableCollection<EventsList>();
-                    Events = catEvents;
+                    Events = new ObservableCollection<EventsList>();
                     VisibleNoElements = true;
                 }
             }
@@ -308,7 +307,7 @@ namespace PrivaRo.ViewModels
         /// This compares against DateTime.Now, so a page left open across midnight keeps its old
         /// "Today" label until it reloads. Older dates show as month/day with no year.
         /// </summary>
-        private string SetTodayYesterdayTitle(DateTime key)
+        private string GetTodayYesterdayTitle(DateTime key)
         {
             if (key.Date == DateTime.Now.Date)
                 return "Today";
@@ -356,7 +355,7 @@ namespace PrivaRo.ViewModels
                 if (!result)
                     return;
                 await Rg.Plugins.Popup.Services.PopupNavigation.PushAsync(new LoadingPopupPage());
-                var items = await CloudService.InvokeApiAsync("/tables/DeleteEventId?id=" + obj.Id, HttpMethod.Delete);
+                await CloudService.InvokeApiAsync("/tables/DeleteEventId?id=" + obj.Id, HttpMethod.Delete);
                 IsBusy = false;
                 // The list is cleared before reloading because LoadEventAsync appends groups
                 // instead of replacing them.
