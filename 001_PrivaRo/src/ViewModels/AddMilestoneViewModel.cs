@@ -411,7 +411,7 @@ namespace PrivaRo.ViewModels
             }
 
         }
-        private List<string> GetMilestonesTitlesValuesAsync()
+        private List<string> GetMilestonesTitlesValues()
         {
             var values = new List<string>();
 

@@ -165,7 +165,7 @@ namespace PrivaRo.Views
         {
             try
             {
-                var playedGame = new PlayedGame
+                var playedGameRecord = new PlayedGame
                 {
                     IsAnswerCorrect = isAnswerCorrect,
                     ClickedOnTellMeMore = clickedOnTellMeMore,
@@ -174,7 +174,7 @@ namespace PrivaRo.Views
                     GameId = Utils.GameObject.Id
                 };
 
-                var response = await CloudService.InvokeApiAsync("/tables/playedgame", playedGame, HttpMethod.Post);
+                var response = await CloudService.InvokeApiAsync("/tables/playedgame", playedGameRecord, HttpMethod.Post);
 
                 if (response == null)
                 {

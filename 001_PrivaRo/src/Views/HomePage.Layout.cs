@@ -27,7 +27,7 @@ namespace PrivaRo.Views
         private Image buttonBathing;
         private Image buttonDiaper;
         private Image buttonTipUp;
-        private Image buttonTipUp2;
+        private Image buttonGame;
         private CircleImage circleImageBaby;
         private Label DownLabel;
         private Frame ReminderAlert;
@@ -47,7 +47,7 @@ namespace PrivaRo.Views
         private Image imageStar4;
         private Image imageStar5;
         private Grid FramePopupShare;
-        private Frame FramePopup2;
+        private Frame FramePopupTip;
         private Label LabelBig;
 
         #endregion
@@ -104,8 +104,8 @@ namespace PrivaRo.Views
 
             buttonTipUp = CreateTipButton(3, "Icon_Tip.png", OnTapButtonTipUp);
             contentGrid.Children.Add(buttonTipUp);
-            buttonTipUp2 = CreateTipButton(5, "Button_Game.png", OnTapTopTip);
-            contentGrid.Children.Add(buttonTipUp2);
+            buttonGame = CreateTipButton(5, "Button_Game.png", OnTapButtonGame);
+            contentGrid.Children.Add(buttonGame);
 
             var patternGrid = CreatePhotoGrid();
             var patternImage = new Image
@@ -316,15 +316,15 @@ namespace PrivaRo.Views
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center
             };
-            imageStar1 = CreateStar(startImage1_Tapped);
+            imageStar1 = CreateStar(imageStar1_Tapped);
             starsStack.Children.Add(imageStar1);
-            imageStar2 = CreateStar(startImage2_Tapped);
+            imageStar2 = CreateStar(imageStar2_Tapped);
             starsStack.Children.Add(imageStar2);
-            imageStar3 = CreateStar(startImage3_Tapped);
+            imageStar3 = CreateStar(imageStar3_Tapped);
             starsStack.Children.Add(imageStar3);
-            imageStar4 = CreateStar(startImage4_Tapped);
+            imageStar4 = CreateStar(imageStar4_Tapped);
             starsStack.Children.Add(imageStar4);
-            imageStar5 = CreateStar(startImage5_Tapped);
+            imageStar5 = CreateStar(imageStar5_Tapped);
             starsStack.Children.Add(imageStar5);
             ratingStack.Children.Add(starsStack);
             FramePopupFeedback.Children.Add(ratingStack);
@@ -381,7 +381,7 @@ namespace PrivaRo.Views
             topTipGrid.Children.Add(topTipLabel);
             contentGrid.Children.Add(topTipGrid);
 
-            FramePopup2 = new Frame
+            FramePopupTip = new Frame
             {
                 IsVisible = false,
                 BackgroundColor = PurpleColor,
@@ -391,7 +391,7 @@ namespace PrivaRo.Views
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 CornerRadius = 20
             };
-            Place(FramePopup2, 2, 1, 1, 8);
+            Place(FramePopupTip, 2, 1, 1, 8);
             var popupTipOuterGrid = new Grid();
             var popupTipGrid = new Grid { Margin = new Thickness(0), RowSpacing = 0, ColumnSpacing = 0 };
             AddRows(popupTipGrid, "*");
@@ -409,8 +409,8 @@ namespace PrivaRo.Views
             LabelBig.SetBinding(Label.TextProperty, "PopUpTip");
             popupTipGrid.Children.Add(LabelBig);
             popupTipOuterGrid.Children.Add(popupTipGrid);
-            FramePopup2.Content = popupTipOuterGrid;
-            contentGrid.Children.Add(FramePopup2);
+            FramePopupTip.Content = popupTipOuterGrid;
+            contentGrid.Children.Add(FramePopupTip);
 
             rootGrid.Children.Add(contentGrid);
             Content = rootGrid;

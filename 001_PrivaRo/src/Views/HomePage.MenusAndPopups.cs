@@ -214,7 +214,7 @@ namespace PrivaRo.Views
 		/// Tapping star n lights stars 1 to n and turns off the rest. For example, star 3 gives
 		/// three on and two off.
 		/// </summary>
-		private void startImage1_Tapped(object sender, EventArgs e)
+		private void imageStar1_Tapped(object sender, EventArgs e)
 		{
 			this.imageStar1.Source = "starOn.png";
 			this.imageStar2.Source = "starOff.png";
@@ -222,7 +222,7 @@ namespace PrivaRo.Views
 			this.imageStar4.Source = "starOff.png";
 			this.imageStar5.Source = "starOff.png";
 		}
-		private void startImage2_Tapped(object sender, EventArgs e)
+		private void imageStar2_Tapped(object sender, EventArgs e)
 		{
 			this.imageStar1.Source = "starOn.png";
 			this.imageStar2.Source = "starOn.png";
@@ -230,7 +230,7 @@ namespace PrivaRo.Views
 			this.imageStar4.Source = "starOff.png";
 			this.imageStar5.Source = "starOff.png";
 		}
-		private void startImage3_Tapped(object sender, EventArgs e)
+		private void imageStar3_Tapped(object sender, EventArgs e)
 		{
 			this.imageStar1.Source = "starOn.png";
 			this.imageStar2.Source = "starOn.png";
@@ -238,7 +238,7 @@ namespace PrivaRo.Views
 			this.imageStar4.Source = "starOff.png";
 			this.imageStar5.Source = "starOff.png";
 		}
-		private void startImage4_Tapped(object sender, EventArgs e)
+		private void imageStar4_Tapped(object sender, EventArgs e)
 		{
 			this.imageStar1.Source = "starOn.png";
 			this.imageStar2.Source = "starOn.png";
@@ -246,7 +246,7 @@ namespace PrivaRo.Views
 			this.imageStar4.Source = "starOn.png";
 			this.imageStar5.Source = "starOff.png";
 		}
-		private void startImage5_Tapped(object sender, EventArgs e)
+		private void imageStar5_Tapped(object sender, EventArgs e)
 		{
 			this.imageStar1.Source = "starOn.png";
 			this.imageStar2.Source = "starOn.png";
@@ -270,9 +270,9 @@ namespace PrivaRo.Views
 				// A tip button scale other than 1 means the tips popup is open.
 				if (this.buttonTipUp.Scale != 1)
 				{
-					await this.FramePopup2.ScaleTo(0, 200);
-					this.FramePopup2.IsVisible = false;
-					this.FramePopup2.IsEnabled = false;
+					await this.FramePopupTip.ScaleTo(0, 200);
+					this.FramePopupTip.IsVisible = false;
+					this.FramePopupTip.IsEnabled = false;
 					await this.buttonTipUp.ScaleTo(1, 100);
 
 				}
@@ -313,8 +313,8 @@ namespace PrivaRo.Views
 			hideTriangles();
 
 			//closing frames
-			this.FramePopup2.IsVisible = false;
-			this.FramePopup2.IsEnabled = false;
+			this.FramePopupTip.IsVisible = false;
+			this.FramePopupTip.IsEnabled = false;
 			await this.buttonTipUp.ScaleTo(1, 100);
 
 			this.FramePopupFeedback.IsEnabled = false;

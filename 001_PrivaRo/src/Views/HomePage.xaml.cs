@@ -141,7 +141,7 @@ namespace PrivaRo.Views
 
         }
 
-        public async void OnTapTopTip(object sender, EventArgs e)
+        public async void OnTapButtonGame(object sender, EventArgs e)
         {
             // workingGame ignores repeated taps while the popup is being opened or the offline
             // alert is showing. It is cleared on both paths.
@@ -154,11 +154,11 @@ namespace PrivaRo.Views
                 if (App.OfflineMode == false)
                 {
                     // shrink buttons
-                    await this.buttonTipUp2.ScaleTo(0.9, 50, null);
+                    await this.buttonGame.ScaleTo(0.9, 50, null);
 
                     await PopupNavigation.PushAsync(HomePageViewModel.actualHomeViewModel.gameViewPopUp);
 
-                    await this.buttonTipUp2.ScaleTo(1.0, 50, null);
+                    await this.buttonGame.ScaleTo(1.0, 50, null);
                     this.workingGame = false;
                 }
                 else

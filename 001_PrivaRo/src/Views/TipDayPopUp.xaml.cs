@@ -14,7 +14,7 @@ namespace PrivaRo.Views
         public TipDayPopUp()
         {
             InitializeComponent();
-            // Start with only the logo visible; Loadingtips swaps them once the tips finish.
+            // Start with only the logo visible; LoadTips swaps them once the tips finish.
             windowTip.IsVisible = false;
             logo.IsVisible = true;
         }
@@ -23,10 +23,10 @@ namespace PrivaRo.Views
         {
             base.OnAppearing();
             // Not awaited, so OnAppearing returns while the tips load.
-            Loadingtips();
+            LoadTips();
         }
 
-        public async Task Loadingtips()
+        public async Task LoadTips()
         {
             // ContinueWith runs on a pool thread whether the tasks succeed or fail, so the UI work
             // is marshalled back to the main thread.

@@ -16,7 +16,7 @@ namespace PrivaRo.Views.LoadingPopUpPages
         public MilestoneTitlePopUp()
         {
             InitializeComponent();
-            listView.ItemsSource = GetMilestonesTitlesValuesAsync();
+            listView.ItemsSource = GetMilestonesTitlesValues();
             listView.ItemSelected += ClosePopup;
         }
 
@@ -55,18 +55,18 @@ namespace PrivaRo.Views.LoadingPopUpPages
             await Rg.Plugins.Popup.Services.PopupNavigation.PopAllAsync(true);
         }
 
-        public List<string> GetMilestonesTitlesValuesAsync()
+        public List<string> GetMilestonesTitlesValues()
         {
-            List<string> plumetas = new List<string>();
+            List<string> titles = new List<string>();
             foreach (MilestonesTitleType milestonesTitle in Utils.MilestonesTitles)
             {
                 // The "Custom" title is left out because typing in the entry below stands in for
                 // it.
                 if (milestonesTitle.Title != "Custom")
-                    plumetas.Add(milestonesTitle.Title);
+                    titles.Add(milestonesTitle.Title);
             }
-            plumetas.Sort();
-            return plumetas;
+            titles.Sort();
+            return titles;
         }
 
         private void AcceptMilestone(object sender, EventArgs e)
