@@ -128,15 +128,15 @@ namespace PrivaRo.CustomToolbar
             buttonSave = new Button();
             iconRight = new Image();
 
-            TapGestureRecognizer bta = new TapGestureRecognizer();
+            TapGestureRecognizer buttonLeftTap = new TapGestureRecognizer();
             // The tap binds to ButtonLeftCommand on the inherited BindingContext, normally the
             // page's view model.
-            bta.SetBinding(TapGestureRecognizer.CommandProperty, "ButtonLeftCommand");
-            buttonLeft.GestureRecognizers.Add(bta);
+            buttonLeftTap.SetBinding(TapGestureRecognizer.CommandProperty, "ButtonLeftCommand");
+            buttonLeft.GestureRecognizers.Add(buttonLeftTap);
 
-            TapGestureRecognizer irta = new TapGestureRecognizer();
-            irta.SetBinding(TapGestureRecognizer.CommandProperty, "IconRightCommand");
-            iconRight.GestureRecognizers.Add(irta);
+            TapGestureRecognizer iconRightTap = new TapGestureRecognizer();
+            iconRightTap.SetBinding(TapGestureRecognizer.CommandProperty, "IconRightCommand");
+            iconRight.GestureRecognizers.Add(iconRightTap);
 
             this.VerticalOptions = new LayoutOptions { Alignment = LayoutAlignment.Center };
             this.HorizontalOptions = new LayoutOptions { Alignment = LayoutAlignment.Center };

@@ -233,9 +233,9 @@ namespace PrivaRo.Infrastructure
         /// <summary>
         /// Only the frequency is checked; on failure ErrorMessage is set and false is returned.
         /// </summary>
-        public bool IsValidSchedule(Schedule auxST)
+        public bool IsValidSchedule(Schedule schedule)
         {
-            if (string.IsNullOrEmpty(auxST.FrequencyId))
+            if (string.IsNullOrEmpty(schedule.FrequencyId))
             {
                 ErrorMessage = "Select a frequency";
                 return false;
@@ -408,8 +408,8 @@ namespace PrivaRo.Infrastructure
         /// </summary>
         public string GenerateWeeksKey(DateTime endSaturday)
         {
-            DateTime startSaturday = endSaturday.AddDays(-6);
-            return FromDateToDayKey(startSaturday) + " - " + FromDateToDayKey(endSaturday);
+            DateTime startSunday = endSaturday.AddDays(-6);
+            return FromDateToDayKey(startSunday) + " - " + FromDateToDayKey(endSaturday);
         }
 
         public string FromDateToDayKey(DateTime date)
@@ -452,11 +452,11 @@ namespace PrivaRo.Infrastructure
         public void GetFirstDateFromList(List<GraphDTO> list)
         {
             DateTime lowestDate = DateTime.Now;
-            foreach (GraphDTO date in list)
+            foreach (GraphDTO item in list)
             {
-                if (date.Date.Date <= lowestDate.Date)
+                if (item.Date.Date <= lowestDate.Date)
                 {
-                    lowestDate = date.Date;
+                    lowestDate = item.Date;
                 }
             }
             if (lowestDate.Date <= FirstSaturdayWithValue.Date)
@@ -471,22 +471,22 @@ namespace PrivaRo.Infrastructure
         /// overwritten with the Saturday after the earliest match, or after today when there is no
         /// match.
         /// </summary>
-        public void GetFirstDateFromList(List<GraphDTO> list, params TypeOfDTO[] theObjects)
+        public void GetFirstDateFromList(List<GraphDTO> list, params TypeOfDTO[] types)
         {
-            List<GraphDTO> listNew = new List<GraphDTO>();
+            List<GraphDTO> matches = new List<GraphDTO>();
 
             DateTime lowestDate = DateTime.Now;
-            foreach (TypeOfDTO typeToWhere in theObjects)
+            foreach (TypeOfDTO type in types)
             {
                 // A record that matches several of the given types is added once for each match,
                 // which does not change which date is lowest.
-                listNew = listNew.Concat(list.Where(x => x.TypeofDTO.Contains(typeToWhere)).ToList()).ToList();
+                matches = matches.Concat(list.Where(x => x.TypeofDTO.Contains(type)).ToList()).ToList();
             }
-            foreach (GraphDTO date in listNew)
+            foreach (GraphDTO item in matches)
             {
-                if (date.Date.Date < lowestDate.Date)
+                if (item.Date.Date < lowestDate.Date)
                 {
-                    lowestDate = date.Date;
+                    lowestDate = item.Date;
                 }
             }
             FirstSaturdayWithValue = CalculateEndSaturday(lowestDate);

@@ -18,12 +18,12 @@ namespace PrivaRo.Infrastructure
         {
             try
             {
-                var _cloudService = ServiceLocator.Get<ICloudService>();
+                var cloudService = ServiceLocator.Get<ICloudService>();
                 var error = new Error();
                 error.Source = "Mobile";
                 error.Message = ex.Message;
                 error.StackTrace = ex.StackTrace;
-                await _cloudService.InvokeApiAsync("/tables/error", error, HttpMethod.Post);
+                await cloudService.InvokeApiAsync("/tables/error", error, HttpMethod.Post);
             }
             catch(Exception)
             {

@@ -30,14 +30,14 @@ namespace PrivaRo.Infrastructure
             // The BabyProfile mapping is only used to run the query; its rows come from
             // sqlite_master. Blocks on .Result.
             var tableInfo = new TableMapping(typeof(BabyProfile));
-            var x = connection.QueryAsync(tableInfo, "SELECT * FROM sqlite_master WHERE type = 'table' AND name = ?",
+            var matches = connection.QueryAsync(tableInfo, "SELECT * FROM sqlite_master WHERE type = 'table' AND name = ?",
                  new object[] { tableName });
 
-            if (x.Result.Count == 0)
+            if (matches.Result.Count == 0)
             {
                 return false;
             }
-            else if (x.Result.Count == 1)
+            else if (matches.Result.Count == 1)
             {
                 return true;
             }

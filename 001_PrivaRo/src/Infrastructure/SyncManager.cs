@@ -14,7 +14,6 @@ namespace PrivaRo.Infrastructure
     /// </summary>
     public class SyncManager
     {      
-        private readonly static object obj = new object();
         /// <summary>
         /// A Semaphore with a count of one lets only one sync run at a time. It is not tied to a
         /// thread, so the Release after the awaits is valid on any thread.

@@ -92,17 +92,17 @@ namespace PrivaRo.Infrastructure
         /// Maps event type ids "1" to "4" to a message with the minute count; any other id returns
         /// an empty string.
         /// </summary>
-        private static string GetMsgFromEventType(Schedule item, int v)
+        private static string GetMsgFromEventType(Schedule item, int minutes)
         {
             string msg = "";
             if (item.EventTypeId == "1")
-                msg = "Your baby is scheduled to sleep in " + v + " minutes.";
+                msg = "Your baby is scheduled to sleep in " + minutes + " minutes.";
             else if (item.EventTypeId == "2")
-                msg = "Don't forget tummy time is in " + v + " minutes!";
+                msg = "Don't forget tummy time is in " + minutes + " minutes!";
             else if (item.EventTypeId == "3")
-                msg = "Your baby should eat in " + v + " minutes.";
+                msg = "Your baby should eat in " + minutes + " minutes.";
             else if (item.EventTypeId == "4")
-                msg = "Your baby is scheduled for a bath in " + v + " minutes.";
+                msg = "Your baby is scheduled for a bath in " + minutes + " minutes.";
             return msg;
         }
 

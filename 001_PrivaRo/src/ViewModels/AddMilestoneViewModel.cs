@@ -34,7 +34,7 @@ namespace PrivaRo.ViewModels
         /// </summary>
         public static AddMilestoneViewModel Instance;
         public String _toolbarTitle = "Add a Milestone";
-        public bool _loadingPage;
+        public bool _loadingImage;
         public bool _deleteButton;
         public bool _isLocalPic = true;
         public bool _isUserPic;
@@ -63,8 +63,8 @@ namespace PrivaRo.ViewModels
         /// </summary>
         public bool LoadingImage
         {
-            get { return this._loadingPage; }
-            set { SetProperty(ref this._loadingPage, value); }
+            get { return this._loadingImage; }
+            set { SetProperty(ref this._loadingImage, value); }
         }
 
         /// <summary> Determines if the delete button appears or not </summary>
@@ -397,9 +397,9 @@ namespace PrivaRo.ViewModels
         /// Maps a title to its type id; any title not in the known list, such as a custom entry,
         /// gets the id of the "Custom" type, which therefore must exist in the list or this throws.
         /// </summary>
-        public string CheckTitleId(string titleM)
+        public string CheckTitleId(string title)
         {
-            var type = PrivaRo.Infrastructure.Utils.MilestonesTitles.Where(x => x.Title == titleM).FirstOrDefault();
+            var type = PrivaRo.Infrastructure.Utils.MilestonesTitles.Where(x => x.Title == title).FirstOrDefault();
 
             if (type != null)
             {

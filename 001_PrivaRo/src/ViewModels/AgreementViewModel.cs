@@ -41,7 +41,7 @@ namespace PrivaRo.ViewModels
             this._navigationService = navigationService;
             this._dialogService = dialogService;
             this.ContinueCommand = new Command(async () => await Continue());
-            this.PrivacyStatementCommand = new Command(async () => await PrivaciStatement());
+            this.PrivacyStatementCommand = new Command(async () => await PrivacyStatement());
             this.TermsConditionsCommand = new Command(async () => await TermsConditions());            
             Agree = false;
         }
@@ -54,7 +54,7 @@ namespace PrivaRo.ViewModels
             await _navigationService.NavigateAsync("LoginPage", null, false, false);
         }
 
-        public async System.Threading.Tasks.Task PrivaciStatement()
+        public async System.Threading.Tasks.Task PrivacyStatement()
         {
             // Offline taps show an alert and return before any loading popup is pushed, so nothing
             // is left open to dismiss.

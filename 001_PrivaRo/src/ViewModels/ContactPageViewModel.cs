@@ -73,24 +73,24 @@ namespace PrivaRo.ViewModels
                 // SelectedRelationship keeps its last value and no change notification is raised.
                 if (value != -1 && relationshipSelectedIndex != value)
                 {
-                    // The index must be inside RelationshipTypes, otherwise the indexer throws
+                    // The index must be inside Subjects, otherwise the indexer throws
                     // before the new index is stored.
-                    SelectedRelationship = RelationshipTypes[value];
+                    SelectedRelationship = Subjects[value];
                     SetProperty(ref relationshipSelectedIndex, value);
                 }
             }
         }
 
-        public List<string> _relationshipTypes;
-        public List<string> RelationshipTypes
+        public List<string> _subjects;
+        public List<string> Subjects
         {
             get
             {
-                return _relationshipTypes;
+                return _subjects;
             }
             set
             {
-                SetProperty(ref _relationshipTypes, value);
+                SetProperty(ref _subjects, value);
             }
         }
 
@@ -124,7 +124,7 @@ namespace PrivaRo.ViewModels
                 _dialogService = dialogService;
                 // These strings must match the cases in SelectedSubjectOption exactly, or the
                 // subject maps to an empty id.
-                _relationshipTypes = new List<string> { "Technical issues with app", "Feedback or suggestions regarding app", "Other" };
+                _subjects = new List<string> { "Technical issues with app", "Feedback or suggestions regarding app", "Other" };
                 Instance = this;
                 // Placeholder text; ValidContactUsForm compares against this exact string to
                 // detect that no subject was chosen.

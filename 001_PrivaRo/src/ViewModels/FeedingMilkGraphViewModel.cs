@@ -160,10 +160,10 @@ namespace PrivaRo.ViewModels
             
             // Steps one week back from the Saturday currently shown; GenerateEmptyWeekDailyView
             // then moves EndSaturdayIterator to that week.
-            var nextWeek = EndSaturdayIterator.AddDays(-7);
+            var previousWeek = EndSaturdayIterator.AddDays(-7);
 
-            GenerateEmptyWeekDailyView(nextWeek, WeekEmpty);
-            GenerateEmptyWeekDailyView(nextWeek, WeekEmpty2);
+            GenerateEmptyWeekDailyView(previousWeek, WeekEmpty);
+            GenerateEmptyWeekDailyView(previousWeek, WeekEmpty2);
             LoadDailyViewOnList(ListFromServer, WeekEmpty, ListToShow, MaxValue1, "leftAxis");
             LoadDailyViewOnList(ListFromServer2, WeekEmpty2, ListToShow2, MaxValue2, "rightAxis");
 

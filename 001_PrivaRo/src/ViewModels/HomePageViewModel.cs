@@ -813,9 +813,9 @@ namespace PrivaRo.ViewModels
         /// </summary>
         public void SetImageHome()
         {
-            var obj_HomePage = HomePage.GetInstance();
+            var homePage = HomePage.GetInstance();
 
-            var circleImageBaby = obj_HomePage.FindByName<CircleImage>("circleImageBaby");
+            var circleImageBaby = homePage.FindByName<CircleImage>("circleImageBaby");
             circleImageBaby.Source = ImageUri;
         }
 
@@ -937,25 +937,25 @@ namespace PrivaRo.ViewModels
 
         public static string Ordinal(int number)
         {
-            string english = string.Empty;
+            string suffix = string.Empty;
             int lastDigit = number % 10;
 
             // The tens digit 1 (11 to 19, 111 to 119, and so on) always takes "th". For example,
             // 12 gives "th", 22 gives "nd" and 113 gives "th".
             if ((int)Math.Floor((decimal)number / 10) % 10 == 1)
-                english = "th";
+                suffix = "th";
             else
             {
                 switch (lastDigit)
                 {
-                    case 1: english = "st"; break;
-                    case 2: english = "nd"; break;
-                    case 3: english = "rd"; break;
-                    default: english = "th"; break;
+                    case 1: suffix = "st"; break;
+                    case 2: suffix = "nd"; break;
+                    case 3: suffix = "rd"; break;
+                    default: suffix = "th"; break;
                 }
             }
 
-            return english;
+            return suffix;
         }
         
         /// <summary>

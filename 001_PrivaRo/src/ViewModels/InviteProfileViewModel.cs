@@ -93,25 +93,25 @@ namespace PrivaRo.ViewModels
                 }
                 
                 // This code refreshes the entire list
-                var tasks = await CloudService.InvokeApiAsync("/tables/Invitation/ActiveInvitation" + "?babyProfileId=" + UserManager.BabyProfileObject.Id, HttpMethod.Get);
+                var response = await CloudService.InvokeApiAsync("/tables/Invitation/ActiveInvitation" + "?babyProfileId=" + UserManager.BabyProfileObject.Id, HttpMethod.Get);
                 // An empty JSON array has no values, so no pending invitations shows the label and
                 // an empty list rather than leaving the old one.
-                if (tasks.HasValues)
+                if (response.HasValues)
                 {
                     NoProfilesLabelVisible = false;
-                    List<Invitation> allItems = tasks.ToObject<List<Invitation>>();
-                    List<Invitation> profilesBabyId = new List<Invitation>();
-                    foreach (var itemTask in allItems)
+                    List<Invitation> allItems = response.ToObject<List<Invitation>>();
+                    List<Invitation> pendingInvitations = new List<Invitation>();
+                    foreach (var invitation in allItems)
                     {
-                        profilesBabyId.Add(itemTask);
+                        pendingInvitations.Add(invitation);
                     }
-                    InvitationPendingUsers = profilesBabyId;
+                    InvitationPendingUsers = pendingInvitations;
                 }
                 else
                 {
                     NoProfilesLabelVisible = true;
-                    List<Invitation> profilesBabyId = new List<Invitation>();
-                    InvitationPendingUsers = profilesBabyId;
+                    List<Invitation> pendingInvitations = new List<Invitation>();
+                    InvitationPendingUsers = pendingInvitations;
                 }
 
                 // PopAllAsync removes every popup on the stack, not just the one pushed here, and
@@ -299,8 +299,8 @@ namespace PrivaRo.ViewModels
             {
                 // The loading popup is already showing while the user is asked to confirm.
                 // Answering No skips the delete, and finally still pops the popup.
-                var displayAlert = await _dialogService.DisplayAlertAsync("Confirm", "Are you sure you want to delete this Invitation?", "Yes", "No");
-                if (displayAlert)
+                var confirmed = await _dialogService.DisplayAlertAsync("Confirm", "Are you sure you want to delete this Invitation?", "Yes", "No");
+                if (confirmed)
                 {
                     await CloudService.InvokeApiAsync("/tables/Invitation", value, HttpMethod.Delete);
                     LoadPendingInvitations(true);

@@ -97,9 +97,9 @@ namespace PrivaRo.ViewModels
 
             // The chart image is taken from the live LineChart page, so that page must be loaded
             // when an email is sent.
-            var x = PrivaRo.Views.LineChart.Instance.FindByName<SfChart>("LineGraph1");
+            var lineChart = PrivaRo.Views.LineChart.Instance.FindByName<SfChart>("LineGraph1");
 
-            var stream = x.GetStream();
+            var stream = lineChart.GetStream();
             ShareChart(stream, email.Trim());
             await PopupNavigation.PopAllAsync();
         }
@@ -325,13 +325,13 @@ namespace PrivaRo.ViewModels
 
                 foreach (var val in weekValues)
                 {
-                    var dias = val.KeyDay;
-                    if (dic.ContainsKey(dias))
+                    var key = val.KeyDay;
+                    if (dic.ContainsKey(key))
                     {
-                        dic[dias] += val.Amount;
+                        dic[key] += val.Amount;
                         continue;
                     }
-                    dic.Add(dias, val.Amount);
+                    dic.Add(key, val.Amount);
 
                 }
                 // Totals are matched to the empty slots by key string; a day key with no matching
@@ -373,14 +373,14 @@ namespace PrivaRo.ViewModels
             WeekEmpty.Clear();
             // The weekly view spans from the Saturday ending the week three months ago to the
             // Saturday ending this week, one slot per week, so about 13 or 14 slots.
-            var monthAgoDate = DateTime.Now.AddMonths(-3);
+            var threeMonthsAgo = DateTime.Now.AddMonths(-3);
             var endSaturdayNow = CalculateEndSaturday(DateTime.Now);
-            var endSaturdayMonthAgo = CalculateEndSaturday(monthAgoDate);
+            var saturday = CalculateEndSaturday(threeMonthsAgo);
 
-            while (endSaturdayMonthAgo.Date <= endSaturdayNow.Date)
+            while (saturday.Date <= endSaturdayNow.Date)
             {
-                WeekEmpty.Add(new ChartDataModel(GenerateWeeksKey(endSaturdayMonthAgo), 0));
-                endSaturdayMonthAgo = endSaturdayMonthAgo.AddDays(7);
+                WeekEmpty.Add(new ChartDataModel(GenerateWeeksKey(saturday), 0));
+                saturday = saturday.AddDays(7);
             }
 
         }
@@ -394,14 +394,14 @@ namespace PrivaRo.ViewModels
 
             foreach (var val in ListFromServer)
             {
-                var dias = val.KeyWeek;
+                var key = val.KeyWeek;
 
-                if (dic.ContainsKey(dias))
+                if (dic.ContainsKey(key))
                 {
-                    dic[dias] += val.Amount;
+                    dic[key] += val.Amount;
                     continue;
                 }
-                dic.Add(dias, val.Amount);
+                dic.Add(key, val.Amount);
 
             }
 
@@ -452,14 +452,14 @@ namespace PrivaRo.ViewModels
 
             foreach (var val in ListFromServer)
             {
-                var dias = val.KeyMonth;
+                var key = val.KeyMonth;
 
-                if (dic.ContainsKey(dias))
+                if (dic.ContainsKey(key))
                 {
-                    dic[dias] += val.Amount;
+                    dic[key] += val.Amount;
                     continue;
                 }
-                dic.Add(dias, val.Amount);
+                dic.Add(key, val.Amount);
 
             }
             var list = dic.ToList();

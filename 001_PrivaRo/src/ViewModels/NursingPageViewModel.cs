@@ -208,9 +208,9 @@ namespace PrivaRo.ViewModels
         {
             if (!Stop)
             {
-                bool cancel = await _dialogService.DisplayAlertAsync("Confirm",
+                bool confirmed = await _dialogService.DisplayAlertAsync("Confirm",
                     "If you go back, timer progress will get lost", "Yes", "Cancel");
-                if (cancel)
+                if (confirmed)
                 {
                     await NavigationService.GoBackAsync(null, true, false);
                 }

@@ -105,7 +105,7 @@ namespace PrivaRo.ViewModels
                             }
                         }
 
-                        Relationship newRelationsip = new Relationship()
+                        Relationship newRelationship = new Relationship()
                         {
                             BabyProfileId = invitation.BabyProfileId,
                             UserId = UserManager.UserObject.Id,
@@ -115,7 +115,7 @@ namespace PrivaRo.ViewModels
 
                         // The relationship is posted before the invitation is updated; if the
                         // second call fails, the link still exists.
-                        await CloudService.InvokeApiAsync("/tables/relationship", newRelationsip, HttpMethod.Post);
+                        await CloudService.InvokeApiAsync("/tables/relationship", newRelationship, HttpMethod.Post);
                         await CloudService.InvokeApiAsync("/tables/Invitation", invitation, HttpMethod.Put);
                         // Clearing the selected profile before the refresh lets the refreshed list
                         // pick up the newly linked baby.

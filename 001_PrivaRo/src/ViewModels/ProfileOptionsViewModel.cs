@@ -135,10 +135,10 @@ namespace PrivaRo.ViewModels
             {
                 if (!App.OfflineMode)
                 {
-                    JToken interestsResponse = await CloudService.InvokeApiAsync("/tables/tip", HttpMethod.Get);
-                    if (interestsResponse != null && interestsResponse.HasValues)
+                    JToken tipsResponse = await CloudService.InvokeApiAsync("/tables/tip", HttpMethod.Get);
+                    if (tipsResponse != null && tipsResponse.HasValues)
                     {
-                        var responseParse = interestsResponse.ToObject<List<Tip>>();
+                        var responseParse = tipsResponse.ToObject<List<Tip>>();
                         Utils.ListOfTips = responseParse;
                         // The table is cleared only after a non-empty response arrives, so a
                         // failed or empty fetch keeps the previously cached tips.

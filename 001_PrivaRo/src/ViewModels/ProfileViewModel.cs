@@ -33,7 +33,7 @@ namespace PrivaRo.ViewModels
         public bool _isLocalPic = true;
         public bool _isEnabledWeight = true;
         public bool _isUserPic;
-        public bool _loadingPage;
+        public bool _loadingImage;
         public IPageDialogService _dialogService;
 
         private int genderSelectedIndex;
@@ -114,8 +114,8 @@ namespace PrivaRo.ViewModels
         
         public bool LoadingImage
         {
-            get { return _loadingPage; }
-            set { SetProperty(ref _loadingPage, value); }
+            get { return _loadingImage; }
+            set { SetProperty(ref _loadingImage, value); }
         }
 
         public bool IsUserPic

@@ -138,7 +138,7 @@ namespace PrivaRo.ViewModels
         /// This follows the same busy guard and popup rules as the event list. Schedules is
         /// replaced as a whole each time, so no clearing is needed before a reload.
         /// </summary>
-        public async void LoadRemindersAsync(int EventTypeInt, bool fromDelete = false)
+        public async void LoadRemindersAsync(int eventTypeId, bool fromDelete = false)
         {
             if (IsBusy)
                 return;
@@ -147,28 +147,28 @@ namespace PrivaRo.ViewModels
             {
                 if (!fromDelete)
                     await PopupNavigation.PushAsync(new LoadingPopupPage());
-                var items = await CloudService.InvokeApiAsync("/tables/Schedule?id=" + UserManager.BabyProfileObject.Id + "&idEvent=" + EventTypeInt, HttpMethod.Get);
+                var items = await CloudService.InvokeApiAsync("/tables/Schedule?id=" + UserManager.BabyProfileObject.Id + "&idEvent=" + eventTypeId, HttpMethod.Get);
                 if (items.HasValues)
                 {
-                    var Schedule = items.ToObject<List<Schedule>>();
-                    List<Schedule> SchedulesToViewsLista = new List<Schedule>();
-                    foreach (Schedule Item in Schedule)
+                    var schedules = items.ToObject<List<Schedule>>();
+                    List<Schedule> schedulesToShow = new List<Schedule>();
+                    foreach (Schedule schedule in schedules)
                     {
                         // A "None" frequency is shown as "Once". This changes the fetched objects
                         // in place.
-                        if (Item.Frequency.FrequencyName == "None")
-                            Item.Frequency.FrequencyName = "Once";
+                        if (schedule.Frequency.FrequencyName == "None")
+                            schedule.Frequency.FrequencyName = "Once";
 
                         //Pasamos a Hora Local la fecha del Item
-                        Item.OriginDate = Item.OriginDate.ToLocalTime();
+                        schedule.OriginDate = schedule.OriginDate.ToLocalTime();
 
                         // This runs after OriginDate has been converted to local time, so any time
                         // derived from it here is local.
-                        Item.FrequencyTime = Utils.GetFrequency(Item);
+                        schedule.FrequencyTime = Utils.GetFrequency(schedule);
 
-                        SchedulesToViewsLista.Add(Item);
+                        schedulesToShow.Add(schedule);
                     }
-                    Schedules = SchedulesToViewsLista;
+                    Schedules = schedulesToShow;
                     // This return still runs the finally block, so the popup is popped and IsBusy
                     // is cleared. ListIsVisible and NoRecordsFound are never reset here, so after
                     // an empty result a later non-empty load stays hidden.

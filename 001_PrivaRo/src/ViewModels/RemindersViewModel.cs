@@ -71,7 +71,7 @@ namespace PrivaRo.ViewModels
             _originHour = DateTime.Now.TimeOfDay;
             _dialogService = dialogService;
             // RepeatValues has no setter, so this list is fixed for the life of the view model.
-            _repeatValues = GetRepeatValuesAsync();
+            _repeatValues = GetRepeatValues();
             AddNewSleepScheduleCommand = new Command(async () => await AddNewSleepSchedule());
             GoToScheduleListCommand = new Command(() => GoToListReminders());
             ButtonLeftCommand = new Command(async () => await ButtonBackCommandMethod());
@@ -194,10 +194,10 @@ namespace PrivaRo.ViewModels
 
 
         /// <summary>
-        /// Builds the Repeat choices synchronously despite the name; the order here is the order
+        /// Builds the Repeat choices synchronously; the order here is the order
         /// shown in the picker.
         /// </summary>
-        private List<string> GetRepeatValuesAsync()
+        private List<string> GetRepeatValues()
         {
             var values = new List<string>();
             values.Add("Once");

@@ -79,7 +79,7 @@ namespace PrivaRo.ViewModels
             _buttonTimerText = "Start";
             _chronometerText = "00:00:00";
             _labelDateText = DateTime.Now.ToString("MMMM dd, yyyy");
-            _repeatValues = GetRepeatValuesAsync();
+            _repeatValues = GetRepeatValues();
             _dialogService = dialogService;
             _datePickerStartValue = DateTime.Now;
             _datePickerEndValue = DateTime.Now;
@@ -452,8 +452,8 @@ namespace PrivaRo.ViewModels
         /// </summary>
         private void NormalizeTimerValue(SleepTime auxST)
         {
-            string[] v1 = Chronometer.Split(':');
-            if (v1[0] == "00" && v1[1] == "00")
+            string[] timeParts = Chronometer.Split(':');
+            if (timeParts[0] == "00" && timeParts[1] == "00")
             {
                 auxST.End = auxST.Start.AddMinutes(1);
             }
@@ -532,13 +532,13 @@ namespace PrivaRo.ViewModels
                 DateTime auxStart = DatePickerStartValue.Date.Add(TimePickerStartValue);
                 DateTime auxEnd = DatePickerEndValue.Date.Add(TimePickerEndValue);
 
-                DateTime startLocal = auxStart.ToUniversalTime();
-                DateTime endLocal = auxEnd.ToUniversalTime();
+                DateTime startUtc = auxStart.ToUniversalTime();
+                DateTime endUtc = auxEnd.ToUniversalTime();
 
                 SleepTime auxST = new SleepTime()
                 {
-                    Start = startLocal,
-                    End = endLocal,
+                    Start = startUtc,
+                    End = endUtc,
                     UserId = UserManager.UserObject.Id,
                     BabyProfileId = UserManager.BabyProfileObject.Id
                 };
@@ -604,7 +604,7 @@ namespace PrivaRo.ViewModels
             }
         }
 
-        private List<string> GetRepeatValuesAsync()
+        private List<string> GetRepeatValues()
         {
             var repeatValues = new List<string>()
             {

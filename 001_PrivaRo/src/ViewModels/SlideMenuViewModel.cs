@@ -71,9 +71,9 @@ namespace PrivaRo.ViewModels
             {
                 // Only the first relationship of the baby profile decides the role; with none,
                 // the user is not admin.
-                var relationshipType = UserManager.BabyProfileObject.Relationships?.FirstOrDefault()?.RelationshipTypeId;
+                var relationshipTypeId = UserManager.BabyProfileObject.Relationships?.FirstOrDefault()?.RelationshipTypeId;
 
-                if (CheckIfUserIsAdmin(relationshipType))
+                if (CheckIfUserIsAdmin(relationshipTypeId))
                 {
                     IsAdmin = true;
                     Opacity = 1;
@@ -91,13 +91,13 @@ namespace PrivaRo.ViewModels
             }            
         }
 
-        private bool CheckIfUserIsAdmin(string relationshipType)
+        private bool CheckIfUserIsAdmin(string relationshipTypeId)
         {
             // Blocks on the async repository call with .Result; a relationship type with no
             // matching record is not admin.
-            var relations = App.unitOfWork.RelationshipTypeRepository.GetAllAsync("").Result.Where(x => x.Id == relationshipType).FirstOrDefault();
+            var relationshipType = App.unitOfWork.RelationshipTypeRepository.GetAllAsync("").Result.Where(x => x.Id == relationshipTypeId).FirstOrDefault();
 
-            return relations?.IsAdmin == true;
+            return relationshipType?.IsAdmin == true;
         }
     }
 }

@@ -327,7 +327,7 @@ namespace PrivaRo.ViewModels
 			ListToShow3.Clear();
 			ListToShow4.Clear();
 
-			cleanList();
+			ResetMaxValues();
 			WeekPosition = 0;
 
 			InitializeChartsButtons();
@@ -598,7 +598,7 @@ namespace PrivaRo.ViewModels
 			WeekEmpty2.Clear();
 			WeekEmpty3.Clear();
 			WeekEmpty4.Clear();
-			cleanList();
+			ResetMaxValues();
 			for (int i = 0; i <= 6; i++)
 			{
 				WeekEmpty1.Add(new ChartDataModel(FromDateToDayKey(itDate), 0));
@@ -1131,7 +1131,7 @@ namespace PrivaRo.ViewModels
 					dictionaryOther.Add(ElementKey, element.Amount);
 				}
 			}
-			// Maxima only grow here and are reset by cleanList. The caller must reset them before
+			// Maxima only grow here and are reset by ResetMaxValues. The caller must reset them before
 			// a new range, or the old week's peaks stay in the axis.
 			foreach (KeyValuePair<string, double> current in dictionaryVeggie.ToList())
 			{
@@ -1206,7 +1206,7 @@ namespace PrivaRo.ViewModels
 		/// <summary>
 		/// Resets the per-series maxima to 0 so the axis fits only the range about to be loaded.
 		/// </summary>
-		private void cleanList()
+		private void ResetMaxValues()
 		{
 
 			MaxValue1 = 0;

@@ -27,7 +27,7 @@ namespace PrivaRo.ViewModels
             ButtonLeftCommand = new Command(async () => await ButtonBackCommandMethod());
             _toolbarVisible = true;
         }
-        public async void LoadInformationImage()
+        public async void LoadTermsConditionsPdf()
         {
             try
             {

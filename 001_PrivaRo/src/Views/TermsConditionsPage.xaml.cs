@@ -23,7 +23,7 @@ namespace PrivaRo.Views
         /// </summary>
         protected override void OnAppearing()
         {
-            (this.BindingContext as TermsConditionsViewModel).LoadInformationImage();
+            (this.BindingContext as TermsConditionsViewModel).LoadTermsConditionsPdf();
         }
     }
 }

@@ -19,7 +19,7 @@ namespace PrivaRo.Views.LoadingPopUpPages
             InitializeComponent();
             // The contact page makes its view model before it makes this popup, so Instance is
             // the page's own.
-            listView.ItemsSource = ContactPageViewModel.Instance.RelationshipTypes;
+            listView.ItemsSource = ContactPageViewModel.Instance.Subjects;
             listView.ItemSelected += SelectSubject;
         }
 
