@@ -141,8 +141,8 @@ namespace PrivaRo.ViewModels
 
             // Captures the chart named FeedingMilkGraph1 as an image stream, so the page must be
             // loaded when this runs.
-            Stream fs = FeedingMilkGraph.Instance.FindByName<SfChart>("FeedingMilkGraph1").GetStream();
-            ShareChart(fs, email.Trim());
+            Stream chartStream = FeedingMilkGraph.Instance.FindByName<SfChart>("FeedingMilkGraph1").GetStream();
+            ShareChart(chartStream, email.Trim());
 
             await Rg.Plugins.Popup.Services.PopupNavigation.PopAllAsync();
 
@@ -468,17 +468,17 @@ namespace PrivaRo.ViewModels
 
             // AddMonths clamps the day, so on the 31st this still lands in the right earlier
             // month.
-            var second = DateTime.Now.AddMonths(-2);
-            var third = DateTime.Now.AddMonths(-1);
+            var twoMonthsAgo = DateTime.Now.AddMonths(-2);
+            var oneMonthAgo = DateTime.Now.AddMonths(-1);
 
             // Keys look like "3/2024", month without a leading zero; GraphDTO.KeyMonth must match
             // this form for values to show.
-            WeekEmpty.Add(new ChartDataModel(second.Month + "/" + second.Year, 0));
-            WeekEmpty.Add(new ChartDataModel(third.Month + "/" + third.Year, 0));
+            WeekEmpty.Add(new ChartDataModel(twoMonthsAgo.Month + "/" + twoMonthsAgo.Year, 0));
+            WeekEmpty.Add(new ChartDataModel(oneMonthAgo.Month + "/" + oneMonthAgo.Year, 0));
             WeekEmpty.Add(new ChartDataModel(DateTime.Now.Month + "/" + DateTime.Now.Year, 0));
 
-            WeekEmpty2.Add(new ChartDataModel(second.Month + "/" + second.Year, 0));
-            WeekEmpty2.Add(new ChartDataModel(third.Month + "/" + third.Year, 0));
+            WeekEmpty2.Add(new ChartDataModel(twoMonthsAgo.Month + "/" + twoMonthsAgo.Year, 0));
+            WeekEmpty2.Add(new ChartDataModel(oneMonthAgo.Month + "/" + oneMonthAgo.Year, 0));
             WeekEmpty2.Add(new ChartDataModel(DateTime.Now.Month + "/" + DateTime.Now.Year, 0));
 
         }

@@ -61,7 +61,7 @@ namespace PrivaRo.ViewModels
             // below. The load continues in the background after its first await.
             LoadPendingInvitations();
             _dialogService = dialogService;
-            // 1. Relationship Types
+            // Relationship Types
             RelationshipTypes = Utils.RelationshipTypes;
             // Defaults to the first type, so Utils.RelationshipTypes must contain at least one
             // entry.
@@ -159,7 +159,7 @@ namespace PrivaRo.ViewModels
                         IsActive = true,
                         Email = Email
                     };
-                    //1.Email
+                    //Email
                     var isValidEmail = System.Text.RegularExpressions.Regex.IsMatch(newInvitation.Email, Utils.emailRegex);
 
                     //valid email
@@ -206,9 +206,9 @@ namespace PrivaRo.ViewModels
                 stringBuilder.Append("Please insert the Email.");
             }
 
-            //1.Check if there are invitations pending 
-            var alreadyInvitted = InvitationPendingUsers?.Where(x => x.Email == Email).FirstOrDefault();
-            if (alreadyInvitted != null)
+            //Check if there are invitations pending 
+            var alreadyInvited = InvitationPendingUsers?.Where(x => x.Email == Email).FirstOrDefault();
+            if (alreadyInvited != null)
             {
                 stringBuilder.Append("There was already sent an invitation to this email, please try another one or resend from Prfiles.");
             }

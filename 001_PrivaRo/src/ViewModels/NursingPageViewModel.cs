@@ -420,9 +420,8 @@ namespace PrivaRo.ViewModels
                 {
 
                     TimerStoppedDateTime = DateTime.Now;
-                    // Subtracting elapsed time from the stop time spans the whole session
-                    // including earlier pauses, so the saved window can begin later than the first
-                    // Start.
+                    // Subtracting elapsed time from the stop time leaves out earlier pauses, so the
+                    // saved window can begin later than the first Start.
                     TheDateTimeTimerStarted = TimerStoppedDateTime.Subtract(watch.Elapsed);
                     watch.Stop();
                     ButtonTimerText = "Resume";

@@ -114,9 +114,9 @@ namespace PrivaRo.ViewModels
                         Infrastructure.UserManager.BabyProfileObject.Id, HttpMethod.Get);
                 if (results.HasValues)
                 {
-                    List<Relationship> r = results.ToObject<List<Relationship>>();
+                    List<Relationship> relationships = results.ToObject<List<Relationship>>();
                     List<RelationshipsUsers> auxRelationshipActiveUsers = new List<RelationshipsUsers>();
-                    foreach (var relationship in r)
+                    foreach (var relationship in relationships)
                     {
                         if (relationship.UserId != UserManager.UserObject.Id)
                         {

@@ -312,7 +312,7 @@ namespace PrivaRo.ViewModels
         private async Task ButtonBackCommandMethod()
         {
 
-            // Parameters are null and the navigation is animated.
+            // Parameters are null; the modal page is popped without animation.
             await NavigationService.GoBackAsync(null, true, false);
 
         }

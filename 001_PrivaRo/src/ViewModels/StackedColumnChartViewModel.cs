@@ -419,8 +419,8 @@ namespace PrivaRo.ViewModels
             {
 				// The image comes from the chart named StackedGraph1 as it is currently rendered,
 				// so it reflects whichever view and week is on screen.
-				Stream i = StackedColumnChart.Instance.FindByName<SfChart>("StackedGraph1").GetStream();
-				ShareChart(i, email.Trim());
+				Stream chartStream = StackedColumnChart.Instance.FindByName<SfChart>("StackedGraph1").GetStream();
+				ShareChart(chartStream, email.Trim());
 				await PopupNavigation.PopAllAsync();
 			}
         }

@@ -25,7 +25,7 @@ namespace PrivaRo.Views
         /// </summary>
         public static HomePage Instance;
         /// <summary>
-        /// One sixteenth of the screen width. For example, a 360-wide screen gives 22.5.
+        /// One sixteenth of the screen width, in whole units. For example, a 360-wide screen gives 22.
         /// </summary>
         public double PaddingMenu = App.ScreenWidth / 16;
         public bool playedGame = false;
