@@ -110,8 +110,7 @@ namespace PrivaRo.ViewModels
                 else
                 {
                     NoProfilesLabelVisible = true;
-                    List<Invitation> pendingInvitations = new List<Invitation>();
-                    InvitationPendingUsers = pendingInvitations;
+                    InvitationPendingUsers = new List<Invitation>();
                 }
 
                 // PopAllAsync removes every popup on the stack, not just the one pushed here, and
